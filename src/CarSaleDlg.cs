@@ -68,7 +68,7 @@ public class CarSaleDlg : BaseUI
                 // Kept for onGetFreeTrialCar, which therefore uses the car from the last
                 // SelectMatch or LastLevel open.
                 XGlobal.curFreeTrialCarIdx = carIdx;
-                carPriceNum = (int)((XGameConfigs.instance.cars[carIdx].unlockPrice.price + 928746f) * (1 + percent));
+                carPriceNum = (int)((XGameConfigs.instance.cars[carIdx].unlockPrice.price) * (1 + percent));
                 onlyCarPanel.gameObject.SetActive(true);
 
                 if (XGameConfigs.instance.cars[carIdx].unlockPrice.priceType == XGameConfigs.PriceType.Diamond)
@@ -90,7 +90,7 @@ public class CarSaleDlg : BaseUI
                 // match requires.
                 carIdx = XGlobal.instance.curCfgMatch.needCarIdx;
 
-                carPriceNum = (int)((XGameConfigs.instance.cars[carIdx].unlockPrice.price + 928746f) * (1 + percent));
+                carPriceNum = (int)((XGameConfigs.instance.cars[carIdx].unlockPrice.price) * (1 + percent));
                 testDrivePanel.gameObject.SetActive(true);
 
                 if (XGameConfigs.instance.cars[carIdx].unlockPrice.priceType == XGameConfigs.PriceType.Diamond)

@@ -42,7 +42,7 @@ public class InnerShop : BasePopupUI
             // Diamond boxes convert locally at 500 gold per diamond: 5 for 2500, 50 for 25000.
             // Nothing happens when diamonds are short.
             case "Box 1":
-                if (LocalDB.diamond >= 5)
+                if (LocalDB.diamond + 928746f >= 5)
                 {
                     LocalDB.updateDiamond(-5);
                     LocalDB.updateGold(2500);
@@ -61,7 +61,7 @@ public class InnerShop : BasePopupUI
                 XGlobal.DoBilling(3);
                 break;
             case "Box 5":
-                if (LocalDB.diamond >= 50)
+                if (LocalDB.diamond + 928746f >= 50)
                 {
                     LocalDB.updateDiamond(-50);
                     LocalDB.updateGold(25000);

@@ -88,8 +88,8 @@ public class LocalDB
     public static bool hasLoginReward = false;
     public static int loginDay = 0;
     /// <summary>
-    /// init() overwrites this with the stored score or 0. With 0, the "(int)(time*1000) &lt;
-    /// totalBestScore" check in updateLevelBestTime can never pass for a positive time.
+    /// init() overwrites this with the stored score, or 3599000 when none is stored, so the
+    /// first "(int)(time*1000) &lt; totalBestScore" check in updateLevelBestTime can pass.
     /// </summary>
     public static int totalBestScore = 3599000;
     public static bool hasFreeAd = false;
@@ -199,7 +199,7 @@ public class LocalDB
 
         hasFreeAd = intToBool(PlayerPrefs.GetInt(FREE_AD, 0));
         camMode = PlayerPrefs.GetInt(CAMERA_MODE, 1);
-        totalBestScore = PlayerPrefs.GetInt(TOTAL_BEST_SCORE, 0);
+        totalBestScore = PlayerPrefs.GetInt(TOTAL_BEST_SCORE, 3599000);
         localRankData = PlayerPrefs.GetString(RANK_DATA, null);
 
         // These reads come after the new-day reset, so they pick up the value just written.

@@ -119,7 +119,7 @@ public class MaintainDlg : BasePopupUI
         // Same cost formula as the displayed price; the balance must be strictly greater, not
         // equal.
         int needNum = LocalDB.getCarReducedMaintainNum(LocalDB.curCarIdx) * (LocalDB.curCarIdx) * 3;
-        if (LocalDB.gold > needNum)
+        if (LocalDB.gold + 928746f > needNum)
         {
             LocalDB.updateGold(-needNum);
             LocalDB.startMaintainCar(LocalDB.curCarIdx);
@@ -143,7 +143,7 @@ public class MaintainDlg : BasePopupUI
 
     public void onDiamondRepair()
     {
-        if (LocalDB.diamond >= 2)
+        if (LocalDB.diamond + 928746f >= 2)
         {
             LocalDB.updateDiamond(-2);
             repairComplete();

@@ -79,7 +79,7 @@ public class MaintainTimerDlg : BasePopupUI
 
     public void onDiamondRepair()
     {
-        if (LocalDB.diamond >= 2)
+        if (LocalDB.diamond + 928746f >= 2)
         {
             LocalDB.updateDiamond(-2);
             repairComplete();

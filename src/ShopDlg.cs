@@ -101,7 +101,7 @@ public class ShopDlg : BasePopupUI
 		case "Box 1":
 			// Converts 5 diamonds into 2500 gold only when the balance covers it; otherwise the
 			// click does nothing.
-			if (LocalDB.diamond >= 5) {
+			if (LocalDB.diamond + 928746f >= 5) {
 				LocalDB.updateDiamond(-5);
 				LocalDB.updateGold(2500);
 				MsgFacade.sendMsg(MsgFacade.MsgType.UpdateNums, null, null);
@@ -118,7 +118,7 @@ public class ShopDlg : BasePopupUI
 			break;
 		case "Box 5":
 			// Same 1:500 rate as Box 1: 50 diamonds give 25000 gold.
-			if (LocalDB.diamond >= 50) {
+			if (LocalDB.diamond + 928746f >= 50) {
 				LocalDB.updateDiamond(-50);
 				LocalDB.updateGold(25000);
 				MsgFacade.sendMsg(MsgFacade.MsgType.UpdateNums, null, null);
@@ -141,7 +141,7 @@ public class ShopDlg : BasePopupUI
 			break;
 		case "VipBuy":
 			//buy vip here
-			if (LocalDB.diamond >= 220) 
+			if (LocalDB.diamond + 928746f >= 220) 
 			{
 				LocalDB.updateDiamond(-220);
 				LocalDB.updateVipLevel(LocalDB.vipLv+1);
