@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using XGameConfigs;
+using static XGameConfigs;
 using XUtils;
 
 [RequireComponent(typeof(Rigidbody))]
