@@ -291,6 +291,11 @@ public class RaceScene : MonoBehaviour
             aiCar.enabled = false;
         }
         AssignCarArguments(playerCar, data);
+        playerCar.inputSteerL = uiSteerL;
+        playerCar.inputSteerR = uiSteerR;
+        playerCar.inputBrake = uiBrakeL;
+        playerCar.inputNitro = uiNitroL;
+        playerCar.resetInputNitro();
     }
 
     /// <summary>

@@ -1,0 +1,9 @@
+public class Item
+{
+    public enum ItemType
+    {
+        None,
+        NitroBlue,
+        NitroYellow
+    }
+}
