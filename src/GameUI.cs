@@ -58,12 +58,15 @@ public class GameUI : MonoBehaviour
     {
         instance = this;
         isReady = false;
-        gamePause = false;
+        // Nothing runs, and no race time counts, until the go.
+        gamePause = true;
         levelComplete = false;
     }
 
     void Start()
     {
+        updateLap(0);
+        updateRankIdx(RaceScene.instance.getPlayerRankIdx());
         StartCoroutine(playStartCams());
     }
 
@@ -92,6 +95,7 @@ public class GameUI : MonoBehaviour
             yield return new WaitForSeconds(1f);
         }
         countDownTxt.text = "GO";
+        gamePause = false;
         onComplete();
         yield return new WaitForSeconds(1f);
         countDownTxt.gameObject.SetActive(false);

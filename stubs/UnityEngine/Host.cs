@@ -11,7 +11,7 @@ namespace UnityEngine
     // The stand-in's own API: what Unity's player loop would do, driven by the example and the tests.
     public static class Host
     {
-        internal enum WaitKind { NextFrame, Seconds, FixedUpdate, EndOfFrame, Coroutine }
+        internal enum WaitKind { NextFrame, Seconds, FixedUpdate, Coroutine }
 
         private static readonly Dictionary<string, Action> s_Scenes = new Dictionary<string, Action>();
         private static readonly List<GameObject> s_Objects = new List<GameObject>();
@@ -21,22 +21,14 @@ namespace UnityEngine
         private static readonly List<MonoBehaviour> s_PendingStart = new List<MonoBehaviour>();
         private static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         private static readonly List<Object> s_PendingDestroy = new List<Object>();
-        private static readonly List<KeyValuePair<Object, double>> s_DelayedDestroy = new List<KeyValuePair<Object, double>>();
         private static string s_PendingScene;
         private static bool s_InFrame;
         private static int s_EventDepth;
         private static long s_FixedStamp;
-        private static long s_EndStamp;
         private static bool s_NeedsCompact;
 
         /// <summary>Exceptions caught from messages, coroutines, UI events and tween callbacks.</summary>
         public static readonly List<Exception> Errors = new List<Exception>();
-
-        /// <summary>Name of the last loaded scene.</summary>
-        public static string ActiveScene { get; private set; } = string.Empty;
-
-        /// <summary>True while Host.Frame runs.</summary>
-        public static bool InFrame { get { return s_InFrame; } }
 
         public static void RegisterScene(string name, Action build)
         {
@@ -51,8 +43,6 @@ namespace UnityEngine
             try
             {
                 Time.s_FrameCount++;
-                Time.s_UnscaledDeltaTime = dt;
-                Time.s_UnscaledTime += dt;
                 Time.s_DeltaTime = dt * Time.timeScale;
                 Time.s_Time += Time.s_DeltaTime;
 
@@ -80,7 +70,6 @@ namespace UnityEngine
                 RunStarts();
                 RunPhase(3);
 
-                ResumeStamped(WaitKind.EndOfFrame, ref s_EndStamp);
                 ProcessDestroys();
                 if (s_PendingScene != null)
                 {
@@ -124,13 +113,11 @@ namespace UnityEngine
             s_PendingStart.Clear();
             s_Coroutines.Clear();
             s_PendingDestroy.Clear();
-            s_DelayedDestroy.Clear();
             s_PendingScene = null;
             s_NeedsCompact = false;
             PhysicsWorld.Reset();
             Time.ResetClock();
             Errors.Clear();
-            ActiveScene = string.Empty;
         }
 
         public static bool Click(Button b)
@@ -372,23 +359,10 @@ namespace UnityEngine
         {
             Coroutine co = new Coroutine();
             co.m_Owner = owner;
-            co.m_Root = routine;
             co.m_Stack.Push(routine);
             s_Coroutines.Add(co);
             Advance(co);
             return co;
-        }
-
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in s_Coroutines)
-                if (co.m_Owner == owner && co.m_Root == routine) co.m_Done = true;
-        }
-
-        internal static void StopAllCoroutines(MonoBehaviour owner)
-        {
-            foreach (Coroutine co in s_Coroutines)
-                if (co.m_Owner == owner) co.m_Done = true;
         }
 
         private static bool OwnerRunning(Coroutine co)
@@ -434,11 +408,6 @@ namespace UnityEngine
                 {
                     co.m_Wait = WaitKind.FixedUpdate;
                     co.m_Stamp = s_FixedStamp;
-                }
-                else if (y is WaitForEndOfFrame)
-                {
-                    co.m_Wait = WaitKind.EndOfFrame;
-                    co.m_Stamp = s_EndStamp;
                 }
                 else if (y is Coroutine)
                 {
@@ -497,21 +466,8 @@ namespace UnityEngine
             if (!s_PendingDestroy.Contains(obj)) s_PendingDestroy.Add(obj);
         }
 
-        internal static void QueueDelayedDestroy(Object obj, float t)
-        {
-            s_DelayedDestroy.Add(new KeyValuePair<Object, double>(obj, Time.s_Time + t));
-        }
-
         private static void ProcessDestroys()
         {
-            for (int i = s_DelayedDestroy.Count - 1; i >= 0; i--)
-            {
-                if (Time.s_Time + 1e-6 >= s_DelayedDestroy[i].Value)
-                {
-                    QueueDestroy(s_DelayedDestroy[i].Key);
-                    s_DelayedDestroy.RemoveAt(i);
-                }
-            }
             while (s_PendingDestroy.Count > 0)
             {
                 Object[] list = s_PendingDestroy.ToArray();
@@ -597,7 +553,6 @@ namespace UnityEngine
             }
             s_PendingDestroy.RemoveAll(o => !Object.Alive(o));
             Compact();
-            ActiveScene = name;
             s_Scenes[name]();
         }
     }
@@ -665,28 +620,23 @@ namespace UnityEngine
 
     public static class Time
     {
-        internal static double s_Time, s_FixedTime, s_UnscaledTime;
-        internal static float s_DeltaTime, s_UnscaledDeltaTime;
+        internal static double s_Time, s_FixedTime;
+        internal static float s_DeltaTime;
         internal static bool s_InFixed;
         internal static int s_FrameCount;
         private static float s_FixedDeltaTime = 0.02f;
         private static float s_TimeScale = 1f;
 
         public static float deltaTime { get { return s_InFixed ? s_FixedDeltaTime : s_DeltaTime; } }
-        public static float fixedDeltaTime { get { return s_FixedDeltaTime; } set { s_FixedDeltaTime = Math.Max(0.0001f, value); } }
+        public static float fixedDeltaTime { get { return s_FixedDeltaTime; } }
         public static float time { get { return (float)(s_InFixed ? s_FixedTime : s_Time); } }
-        public static float fixedTime { get { return (float)s_FixedTime; } }
-        public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
-        public static float unscaledTime { get { return (float)s_UnscaledTime; } }
-        public static float timeSinceLevelLoad { get { return (float)s_Time; } }
         public static float timeScale { get { return s_TimeScale; } set { s_TimeScale = Math.Max(0f, value); } }
         public static int frameCount { get { return s_FrameCount; } }
-        public static bool inFixedTimeStep { get { return s_InFixed; } }
 
         internal static void ResetClock()
         {
-            s_Time = s_FixedTime = s_UnscaledTime = 0;
-            s_DeltaTime = s_UnscaledDeltaTime = 0f;
+            s_Time = s_FixedTime = 0;
+            s_DeltaTime = 0f;
             s_InFixed = false;
             s_FrameCount = 0;
             s_FixedDeltaTime = 0.02f;
@@ -697,24 +647,11 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        private readonly string m_Name;
-        internal Scene(string name) { m_Name = name; }
-        public string name { get { return m_Name ?? string.Empty; } }
-        public bool IsValid() { return !string.IsNullOrEmpty(m_Name); }
-    }
-
     public static class SceneManager
     {
         public static void LoadScene(string sceneName)
         {
             Host.RequestSceneLoad(sceneName);
-        }
-
-        public static Scene GetActiveScene()
-        {
-            return new Scene(Host.ActiveScene);
         }
     }
 }

@@ -7,7 +7,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Log = 3, Exception }
 
     public static class Debug
     {
@@ -23,11 +23,7 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { string s = Text(message); Write(s, s, string.Empty, LogType.Log); }
-        public static void Log(object message, Object context) { Log(message); }
-        public static void LogWarning(object message) { string s = Text(message); Write("Warning: " + s, s, string.Empty, LogType.Warning); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { string s = Text(message); Write("Error: " + s, s, string.Empty, LogType.Error); }
-        public static void LogError(object message, Object context) { LogError(message); }
 
         public static void LogException(Exception exception)
         {
@@ -35,38 +31,6 @@ namespace UnityEngine
             string s = exception.GetType().Name + ": " + exception.Message;
             Write("Exception: " + s, s, exception.StackTrace ?? string.Empty, LogType.Exception);
         }
-
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
-
-        public static void LogFormat(string format, params object[] args)
-        {
-            Log(string.Format(CultureInfo.InvariantCulture, format, args));
-        }
-
-        public static void LogWarningFormat(string format, params object[] args)
-        {
-            LogWarning(string.Format(CultureInfo.InvariantCulture, format, args));
-        }
-
-        public static void LogErrorFormat(string format, params object[] args)
-        {
-            LogError(string.Format(CultureInfo.InvariantCulture, format, args));
-        }
-
-        public static void Assert(bool condition)
-        {
-            if (!condition) Write("Assertion failed", "Assertion failed", string.Empty, LogType.Assert);
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition) { string s = "Assertion failed: " + Text(message); Write(s, s, string.Empty, LogType.Assert); }
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
     }
 
     public static class Application
@@ -76,8 +40,6 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
 
         public static bool runInBackground { get; set; }
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool isPlaying { get { return true; } }
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
@@ -90,11 +52,6 @@ namespace UnityEngine
         public static void OpenURL(string url)
         {
             Console.Out.WriteLine("OpenURL: " + url);
-        }
-
-        public static void Quit()
-        {
-            Console.Out.WriteLine("Application.Quit");
         }
     }
 
@@ -201,8 +158,6 @@ namespace UnityEngine
             return Values.TryGetValue(key, out v) && v is float ? (float)v : defaultValue;
         }
 
-        public static string GetString(string key) { return GetString(key, string.Empty); }
-
         public static string GetString(string key, string defaultValue)
         {
             object v;
@@ -210,8 +165,6 @@ namespace UnityEngine
         }
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-
-        public static void DeleteKey(string key) { Values.Remove(key); }
 
         public static void DeleteAll()
         {

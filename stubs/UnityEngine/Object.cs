@@ -77,31 +77,6 @@ namespace UnityEngine
             return (T)InstantiateCore(original, null, true, false, Vector3.zero, Quaternion.identity);
         }
 
-        public static Object Instantiate(Object original)
-        {
-            return InstantiateCore(original, null, true, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)InstantiateCore(original, parent, false, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)InstantiateCore(original, parent, worldPositionStays, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)InstantiateCore(original, null, true, true, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)InstantiateCore(original, parent, true, true, position, rotation);
-        }
-
         // The clone is parented and placed before it goes live, so its Awake sees its final place.
         private static Object InstantiateCore(Object original, Transform parent, bool worldPositionStays, bool setPose, Vector3 position, Quaternion rotation)
         {
@@ -123,19 +98,6 @@ namespace UnityEngine
         {
             if (!Alive(obj)) return;
             Host.QueueDestroy(obj);
-        }
-
-        public static void Destroy(Object obj, float t)
-        {
-            if (!Alive(obj)) return;
-            if (t <= 0f) { Host.QueueDestroy(obj); return; }
-            Host.QueueDelayedDestroy(obj, t);
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            if (!Alive(obj)) return;
-            Host.DestroyNow(obj);
         }
 
         public static void DontDestroyOnLoad(Object target)
@@ -161,13 +123,6 @@ namespace UnityEngine
                 list.Add((T)o);
             return list.ToArray();
         }
-
-        public static Object FindObjectOfType(Type type)
-        {
-            foreach (Object o in Host.FindLive(type))
-                return o;
-            return null;
-        }
     }
 
     public sealed class GameObject : Object
@@ -179,14 +134,7 @@ namespace UnityEngine
         private int m_Layer;
         private string m_Tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, true) { }
-
-        public GameObject(string name, params Type[] components) : this(name, true)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
 
         internal GameObject(string name, bool live)
         {
@@ -242,8 +190,6 @@ namespace UnityEngine
 
         public bool CompareTag(string tag) { return m_Tag == tag; }
 
-        public bool isStatic { get; set; }
-
         public T AddComponent<T>() where T : Component
         {
             return (T)AddComponent(typeof(T));
@@ -257,10 +203,8 @@ namespace UnityEngine
             if (componentType == typeof(RectTransform)) return MakeRectTransform();
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                {
-                    if (rt != null && rt != componentType && GetComponent(rt) == null) AddComponent(rt);
-                }
+                Type rt = req.m_Type0;
+                if (rt != null && rt != componentType && GetComponent(rt) == null) AddComponent(rt);
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
             c.m_GameObject = this;
@@ -311,38 +255,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public T[] GetComponents<T>()
-        {
-            List<T> list = new List<T>();
-            foreach (Component c in m_Components)
-                if (c is T) list.Add((T)(object)c);
-            return list.ToArray();
-        }
-
-        public T GetComponentInChildren<T>()
-        {
-            return GetComponentInChildren<T>(false);
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            T found = GetComponent<T>();
-            if (found != null) return found;
-            foreach (Transform ch in transform.m_Children)
-            {
-                if (!includeInactive && !ch.gameObject.m_ActiveSelf) continue;
-                found = ch.gameObject.GetComponentInChildren<T>(includeInactive);
-                if (found != null) return found;
-            }
-            return default(T);
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             List<T> list = new List<T>();
@@ -360,57 +272,6 @@ namespace UnityEngine
                 ch.gameObject.CollectInChildren(list, includeInactive);
             }
         }
-
-        public T GetComponentInParent<T>()
-        {
-            Transform t = transform;
-            while (t != null)
-            {
-                T found = t.gameObject.GetComponent<T>();
-                if (found != null) return found;
-                t = t.m_Parent;
-            }
-            return default(T);
-        }
-
-        public static GameObject Find(string name)
-        {
-            if (name == null) return null;
-            if (name.Contains("/"))
-            {
-                string path = name.TrimStart('/');
-                int slash = path.IndexOf('/');
-                string first = slash < 0 ? path : path.Substring(0, slash);
-                foreach (GameObject go in Host.LiveObjects())
-                {
-                    if (go.transform.m_Parent != null || go.name != first || !go.activeInHierarchy) continue;
-                    if (slash < 0) return go;
-                    Transform t = go.transform.Find(path.Substring(slash + 1));
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                }
-                return null;
-            }
-            foreach (GameObject go in Host.LiveObjects())
-                if (go.name == name && go.activeInHierarchy) return go;
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject go in Host.LiveObjects())
-                if (go.CompareTag(tag) && go.activeInHierarchy) return go;
-            return null;
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            List<GameObject> list = new List<GameObject>();
-            foreach (GameObject go in Host.LiveObjects())
-                if (go.CompareTag(tag) && go.activeInHierarchy) list.Add(go);
-            return list.ToArray();
-        }
     }
 
     public class Component : Object
@@ -425,23 +286,10 @@ namespace UnityEngine
         internal override string GetNameCore() { return m_GameObject == null ? string.Empty : m_GameObject.name; }
         internal override void SetNameCore(string value) { if (m_GameObject != null) m_GameObject.name = value; }
 
-        public string tag
-        {
-            get { return m_GameObject.tag; }
-            set { m_GameObject.tag = value; }
-        }
-
         public bool CompareTag(string tag) { return m_GameObject.CompareTag(tag); }
 
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
-        public bool TryGetComponent<T>(out T component) { return m_GameObject.TryGetComponent(out component); }
-        public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
-        public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
-        public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
 
         // Called once when the component wakes (before the Awake message of MonoBehaviours).
         internal virtual void OnInternalAwake() { }
@@ -482,26 +330,6 @@ namespace UnityEngine
             }
             return Host.StartCoroutine(this, routine);
         }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.m_Owner == this) routine.m_Done = true;
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            Host.StopCoroutine(this, routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            Host.StopAllCoroutines(this);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
     }
 
     // ---- attributes ----
@@ -509,13 +337,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        internal readonly Type m_Type0, m_Type1, m_Type2;
+        internal readonly Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-        {
-            m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3;
-        }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -523,30 +346,6 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public class HeaderAttribute : Attribute
-    {
-        public readonly string header;
-        public HeaderAttribute(string header) { this.header = header; }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class RangeAttribute : Attribute
-    {
-        public readonly float min, max;
-        public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public class TooltipAttribute : Attribute
-    {
-        public readonly string tooltip;
-        public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DisallowMultipleComponent : Attribute { }
 
     // ---- coroutine yields ----
 
@@ -560,13 +359,10 @@ namespace UnityEngine
 
     public sealed class WaitForFixedUpdate : YieldInstruction { }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_Owner;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
-        internal IEnumerator m_Root;
         internal bool m_Done;
         internal Host.WaitKind m_Wait;
         internal double m_ResumeTime;

@@ -4,31 +4,26 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
-
     public class Rigidbody : Component
     {
         [SerializeField] private float m_Mass = 1f;
-        [SerializeField] private float m_Drag;
         [SerializeField] private float m_AngularDrag = 0.05f;
-        [SerializeField] private bool m_UseGravity = true;
         [SerializeField] private bool m_IsKinematic;
         [SerializeField] private Vector3 m_CenterOfMass;
         private Vector3 m_Velocity;
         private Vector3 m_AngularVelocity;
-        private bool m_Sleeping;
 
         public Vector3 velocity
         {
             get { return m_Velocity; }
-            set { m_Velocity = value; m_Sleeping = false; }
+            set { m_Velocity = value; }
         }
 
         /// <summary>Radians per second, world axes.</summary>
         public Vector3 angularVelocity
         {
             get { return m_AngularVelocity; }
-            set { m_AngularVelocity = value; m_Sleeping = false; }
+            set { m_AngularVelocity = value; }
         }
 
         public float mass
@@ -37,72 +32,15 @@ namespace UnityEngine
             set { m_Mass = Math.Max(1e-7f, value); }
         }
 
-        public float drag { get { return m_Drag; } set { m_Drag = Math.Max(0f, value); } }
-        public float angularDrag { get { return m_AngularDrag; } set { m_AngularDrag = Math.Max(0f, value); } }
-        public bool useGravity { get { return m_UseGravity; } set { m_UseGravity = value; } }
+        public float angularDrag { get { return m_AngularDrag; } }
         public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
         public Vector3 centerOfMass { get { return m_CenterOfMass; } set { m_CenterOfMass = value; } }
-        public Vector3 worldCenterOfMass { get { return transform.TransformPoint(m_CenterOfMass); } }
-
-        public Vector3 position
-        {
-            get { return transform.position; }
-            set { transform.position = value; }
-        }
-
-        public Quaternion rotation
-        {
-            get { return transform.rotation; }
-            set { transform.rotation = value; }
-        }
-
-        public void MovePosition(Vector3 position) { transform.position = position; }
-        public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
-
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            if (m_IsKinematic) return;
-            switch (mode)
-            {
-                case ForceMode.Force: velocity = m_Velocity + force * (Time.fixedDeltaTime / m_Mass); break;
-                case ForceMode.Acceleration: velocity = m_Velocity + force * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: velocity = m_Velocity + force / m_Mass; break;
-                default: velocity = m_Velocity + force; break;
-            }
-        }
-
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            AddForce(transform.TransformDirection(force), mode);
-        }
-
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
-        {
-            if (m_IsKinematic) return;
-            float k = mode == ForceMode.Force ? Time.fixedDeltaTime / m_Mass : mode == ForceMode.Acceleration ? Time.fixedDeltaTime
-                : mode == ForceMode.Impulse ? 1f / m_Mass : 1f;
-            angularVelocity = m_AngularVelocity + torque * k;
-        }
-
-        public void Sleep()
-        {
-            m_Velocity = Vector3.zero;
-            m_AngularVelocity = Vector3.zero;
-            m_Sleeping = true;
-        }
-
-        public void WakeUp() { m_Sleeping = false; }
-        public bool IsSleeping() { return m_Sleeping; }
-
-        internal bool sleeping { get { return m_Sleeping; } }
     }
 
     public class Collider : Component
     {
-        [SerializeField] private bool m_Enabled = true;
         [SerializeField] private bool m_IsTrigger;
 
-        public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
 
         public Rigidbody attachedRigidbody
@@ -116,27 +54,6 @@ namespace UnityEngine
                 }
                 return null;
             }
-        }
-
-        public Bounds bounds
-        {
-            get
-            {
-                Vector3 c, h, a0, a1, a2;
-                if (!GetBox(out c, out a0, out a1, out a2, out h)) return new Bounds(transform.position, Vector3.zero);
-                Vector3 e = new Vector3(
-                    Math.Abs(a0.x) * h.x + Math.Abs(a1.x) * h.y + Math.Abs(a2.x) * h.z,
-                    Math.Abs(a0.y) * h.x + Math.Abs(a1.y) * h.y + Math.Abs(a2.y) * h.z,
-                    Math.Abs(a0.z) * h.x + Math.Abs(a1.z) * h.y + Math.Abs(a2.z) * h.z);
-                return new Bounds(c, e * 2f);
-            }
-        }
-
-        public Vector3 ClosestPoint(Vector3 position)
-        {
-            Vector3 c, h, a0, a1, a2;
-            if (!GetBox(out c, out a0, out a1, out a2, out h)) return transform.position;
-            return PhysicsWorld.ClosestOnBox(position, c, a0, a1, a2, h);
         }
 
         // World oriented box: center, unit axes, half extents. False when the collider has no box shape.
@@ -171,14 +88,9 @@ namespace UnityEngine
     public struct ContactPoint
     {
         internal Vector3 m_Point, m_Normal;
-        internal Collider m_This, m_Other;
-        internal float m_Separation;
 
         public Vector3 point { get { return m_Point; } }
         public Vector3 normal { get { return m_Normal; } }
-        public Collider thisCollider { get { return m_This; } }
-        public Collider otherCollider { get { return m_Other; } }
-        public float separation { get { return m_Separation; } }
     }
 
     public class Collision
@@ -188,58 +100,28 @@ namespace UnityEngine
         internal Vector3 m_RelativeVelocity;
         internal ContactPoint[] m_Contacts;
 
-        public Collider collider { get { return m_Collider; } }
-        public Rigidbody rigidbody { get { return m_Rigidbody; } }
         public GameObject gameObject { get { return m_Rigidbody != null ? m_Rigidbody.gameObject : m_Collider.gameObject; } }
         public Transform transform { get { return gameObject.transform; } }
         public Vector3 relativeVelocity { get { return m_RelativeVelocity; } }
         public ContactPoint[] contacts { get { return (ContactPoint[])m_Contacts.Clone(); } }
-        public int contactCount { get { return m_Contacts.Length; } }
-        public ContactPoint GetContact(int index) { return m_Contacts[index]; }
     }
 
     public struct RaycastHit
     {
-        internal Vector3 m_Point, m_Normal;
-        internal float m_Distance;
         internal Collider m_Collider;
 
-        public Vector3 point { get { return m_Point; } set { m_Point = value; } }
-        public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
-        public float distance { get { return m_Distance; } set { m_Distance = value; } }
         public Collider collider { get { return m_Collider; } }
-        public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
-        public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
     }
 
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
-        public const int IgnoreRaycastLayer = 4;
 
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public static Vector3 gravity { get; } = new Vector3(0f, -9.81f, 0f);
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
             return PhysicsWorld.Raycast(origin, direction, maxDistance, layerMask, out hitInfo);
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            RaycastHit hit;
-            return PhysicsWorld.Raycast(origin, direction, maxDistance, layerMask, out hit);
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            return PhysicsWorld.Raycast(ray.origin, ray.direction, maxDistance, layerMask, out hitInfo);
-        }
-
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            RaycastHit hit;
-            return PhysicsWorld.Raycast(ray.origin, ray.direction, maxDistance, layerMask, out hit);
         }
     }
 
@@ -313,10 +195,9 @@ namespace UnityEngine
             Vector3 g = Physics.gravity;
             foreach (Rigidbody rb in Host.s_Bodies.ToArray())
             {
-                if (!Usable(rb) || rb.isKinematic || rb.sleeping) continue;
+                if (!Usable(rb) || rb.isKinematic) continue;
                 Vector3 v = rb.velocity;
-                if (rb.useGravity) v += g * dt;
-                if (rb.drag > 0f) v *= Math.Max(0f, 1f - rb.drag * dt);
+                v += g * dt;
                 Vector3 w = rb.angularVelocity;
                 if (rb.angularDrag > 0f) w *= Math.Max(0f, 1f - rb.angularDrag * dt);
                 rb.velocity = v;
@@ -333,7 +214,7 @@ namespace UnityEngine
             Dictionary<Rigidbody, List<Box>> byBody = new Dictionary<Rigidbody, List<Box>>();
             foreach (Collider col in Host.s_Colliders.ToArray())
             {
-                if (!Usable(col) || !col.enabled) continue;
+                if (!Usable(col)) continue;
                 Box b = new Box();
                 if (!col.GetBox(out b.c, out b.a0, out b.a1, out b.a2, out b.h)) continue;
                 b.col = col;
@@ -388,8 +269,8 @@ namespace UnityEngine
                     Vector3 vb = b.body != null ? b.body.velocity : Vector3.zero;
                     Vector3 point = (ClosestOnBox(a.c, b.c, b.a0, b.a1, b.a2, b.h) + ClosestOnBox(b.c, a.c, a.a0, a.a1, a.a2, a.h)) * 0.5f;
                     Resolve(a, b, n, depth, byBody);
-                    Record(touching, touchOrder, a.body, b.col, a.col, point, n, vb - va, -depth);
-                    if (b.body != null) Record(touching, touchOrder, b.body, a.col, b.col, point, -n, va - vb, -depth);
+                    Record(touching, touchOrder, a.body, b.col, point, n, vb - va);
+                    if (b.body != null) Record(touching, touchOrder, b.body, a.col, point, -n, va - vb);
                 }
             }
 
@@ -433,7 +314,7 @@ namespace UnityEngine
         }
 
         private static void Record(Dictionary<BodyPair, ContactInfo> touching, List<BodyPair> order, Rigidbody body, Collider other,
-            Collider self, Vector3 point, Vector3 normal, Vector3 relVel, float separation)
+            Vector3 point, Vector3 normal, Vector3 relVel)
         {
             BodyPair key = new BodyPair { body = body, other = other };
             if (touching.ContainsKey(key)) return;
@@ -441,7 +322,7 @@ namespace UnityEngine
             ci.body = body;
             ci.other = other;
             ci.relativeVelocity = relVel;
-            ci.point = new ContactPoint { m_Point = point, m_Normal = normal, m_This = self, m_Other = other, m_Separation = separation };
+            ci.point = new ContactPoint { m_Point = point, m_Normal = normal };
             touching[key] = ci;
             order.Add(key);
         }
@@ -568,7 +449,7 @@ namespace UnityEngine
             float bestT = maxDistance;
             foreach (Collider col in Host.s_Colliders)
             {
-                if (!Usable(col) || !col.enabled || col.isTrigger) continue;
+                if (!Usable(col) || col.isTrigger) continue;
                 if ((layerMask & (1 << col.gameObject.layer)) == 0) continue;
                 Vector3 c, a0, a1, a2, h;
                 if (!col.GetBox(out c, out a0, out a1, out a2, out h)) continue;
@@ -576,7 +457,6 @@ namespace UnityEngine
                 float[] half = { h.x, h.y, h.z };
                 Vector3 rel = origin - c;
                 float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
-                Vector3 nrm = Vector3.zero;
                 bool miss = false;
                 for (int i = 0; i < 3; i++)
                 {
@@ -588,9 +468,8 @@ namespace UnityEngine
                         continue;
                     }
                     float t1 = (-half[i] - o) / d, t2 = (half[i] - o) / d;
-                    Vector3 n1 = -axes[i];
-                    if (t1 > t2) { float s = t1; t1 = t2; t2 = s; n1 = axes[i]; }
-                    if (t1 > tmin) { tmin = t1; nrm = n1; }
+                    if (t1 > t2) { float s = t1; t1 = t2; t2 = s; }
+                    if (t1 > tmin) tmin = t1;
                     if (t2 < tmax) tmax = t2;
                     if (tmin > tmax) { miss = true; break; }
                 }
@@ -598,9 +477,6 @@ namespace UnityEngine
                 if (found && tmin == bestT) continue;
                 found = true;
                 bestT = tmin;
-                hit.m_Point = origin + dir * tmin;
-                hit.m_Normal = nrm;
-                hit.m_Distance = tmin;
                 hit.m_Collider = col;
             }
             return found;

@@ -17,16 +17,6 @@ namespace UnityEngine
         {
             return (T)PrefabLoader.Load(path, typeof(T));
         }
-
-        public static Object Load(string path)
-        {
-            return PrefabLoader.Load(path, typeof(Object));
-        }
-
-        public static Object Load(string path, Type systemTypeInstance)
-        {
-            return PrefabLoader.Load(path, systemTypeInstance ?? typeof(Object));
-        }
     }
 
     // Serializable members of a type, as Unity picks them: public or [SerializeField] instance fields,
@@ -116,7 +106,6 @@ namespace UnityEngine
             go.m_ActiveSelf = src.m_ActiveSelf;
             go.layer = src.layer;
             go.tag = src.tag;
-            go.isStatic = src.isStatic;
             if (src.transform is RectTransform) go.MakeRectTransform();
             Transform st = src.transform, nt = go.transform;
             nt.m_LocalPosition = st.m_LocalPosition;
@@ -522,14 +511,6 @@ namespace UnityEngine
             {
                 if (e.ValueKind != JsonValueKind.Array || e.GetArrayLength() != 2) throw Bad(ctx, where, "a Bounds is [[center],[size]]");
                 return new Bounds((Vector3)Convert(e[0], typeof(Vector3), ctx, where), (Vector3)Convert(e[1], typeof(Vector3), ctx, where));
-            }
-            if (t == typeof(LayerMask))
-            {
-                if (e.ValueKind == JsonValueKind.Number) return (LayerMask)e.GetInt32();
-                if (e.ValueKind == JsonValueKind.String) return (LayerMask)LayerMask.GetMask(e.GetString());
-                List<string> names = new List<string>();
-                foreach (JsonElement x in e.EnumerateArray()) names.Add(x.GetString());
-                return (LayerMask)LayerMask.GetMask(names.ToArray());
             }
             if (t == typeof(AnimationCurve))
             {

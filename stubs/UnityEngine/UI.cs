@@ -6,15 +6,11 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
-
     // A call named in a prefab: the method is looked up when the event fires.
     [Serializable]
     public class PersistentCall
     {
         public string methodName;
-        public PersistentCall() { }
         public PersistentCall(string methodName) { this.methodName = methodName; }
     }
 
@@ -25,10 +21,6 @@ namespace UnityEngine.Events
 
         // The component that raises the event (set by the UI components); persistent calls start their lookup there.
         [NonSerialized] internal Component m_Owner;
-
-        public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
-
-        public string GetPersistentMethodName(int index) { return m_PersistentCalls[index].methodName; }
 
         internal void AddPersistentCall(string methodName)
         {
@@ -94,50 +86,18 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        [NonSerialized] private List<UnityAction> m_Listeners = new List<UnityAction>();
-
-        public void AddListener(UnityAction call) { if (call != null) Listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { Listeners.Remove(call); }
-        public void RemoveAllListeners() { Listeners.Clear(); }
-
-        private List<UnityAction> Listeners
-        {
-            get { return m_Listeners ?? (m_Listeners = new List<UnityAction>()); }
-        }
-
         public void Invoke()
         {
             InvokePersistent(null, null);
-            foreach (UnityAction a in Listeners.ToArray())
-            {
-                try { a(); }
-                catch (Exception e) { Host.ReportException(e); }
-            }
         }
     }
 
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        [NonSerialized] private List<UnityAction<T0>> m_Listeners = new List<UnityAction<T0>>();
-
-        public void AddListener(UnityAction<T0> call) { if (call != null) Listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { Listeners.Remove(call); }
-        public void RemoveAllListeners() { Listeners.Clear(); }
-
-        private List<UnityAction<T0>> Listeners
-        {
-            get { return m_Listeners ?? (m_Listeners = new List<UnityAction<T0>>()); }
-        }
-
         public void Invoke(T0 arg0)
         {
             InvokePersistent(arg0, typeof(T0));
-            foreach (UnityAction<T0> a in Listeners.ToArray())
-            {
-                try { a(arg0); }
-                catch (Exception e) { Host.ReportException(e); }
-            }
         }
     }
 }
@@ -156,41 +116,21 @@ namespace UnityEngine.EventSystems
         void OnPointerUp(PointerEventData eventData);
     }
 
-    public interface IPointerClickHandler : IEventSystemHandler
-    {
-        void OnPointerClick(PointerEventData eventData);
-    }
-
-    public abstract class AbstractEventData
-    {
-        protected bool m_Used;
-        public virtual void Use() { m_Used = true; }
-        public virtual bool used { get { return m_Used; } }
-    }
+    public abstract class AbstractEventData { }
 
     public class BaseEventData : AbstractEventData
     {
-        private readonly EventSystem m_EventSystem;
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public EventSystem currentInputModule { get { return m_EventSystem; } }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 position { get; set; }
-        public int pointerId { get; set; }
     }
 
-    public class UIBehaviour : MonoBehaviour
-    {
-        public virtual bool IsActive() { return isActiveAndEnabled; }
-    }
+    public class UIBehaviour : MonoBehaviour { }
 
-    public class EventSystem : UIBehaviour
-    {
-        public static EventSystem current { get { return FindObjectOfType<EventSystem>(); } }
-    }
+    public class EventSystem : UIBehaviour { }
 }
 
 namespace UnityEngine.UI
@@ -206,8 +146,6 @@ namespace UnityEngine.UI
             get { return m_Interactable; }
             set { m_Interactable = value; }
         }
-
-        public virtual bool IsInteractable() { return m_Interactable; }
     }
 
     public class Button : Selectable
@@ -225,7 +163,6 @@ namespace UnityEngine.UI
                 m_OnClick.m_Owner = this;
                 return m_OnClick;
             }
-            set { m_OnClick = value; }
         }
     }
 
@@ -246,7 +183,6 @@ namespace UnityEngine.UI
                 m_OnValueChanged.m_Owner = this;
                 return m_OnValueChanged;
             }
-            set { m_OnValueChanged = value; }
         }
 
         public ToggleGroup group
@@ -265,8 +201,6 @@ namespace UnityEngine.UI
             set { Set(value, true); }
         }
 
-        public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
-
         private void Set(bool value, bool notify)
         {
             if (m_IsOn == value) return;
@@ -278,14 +212,6 @@ namespace UnityEngine.UI
 
     public class ToggleGroup : UIBehaviour
     {
-        [SerializeField] private bool m_AllowSwitchOff;
-
-        public bool allowSwitchOff
-        {
-            get { return m_AllowSwitchOff; }
-            set { m_AllowSwitchOff = value; }
-        }
-
         private IEnumerable<Toggle> Members()
         {
             // members are the toggles of the same hierarchy (live or prefab) whose group is this one
@@ -312,18 +238,6 @@ namespace UnityEngine.UI
                 if (t != on && t.isOn) others.Add(t);
             foreach (Toggle t in others) t.isOn = false;
         }
-
-        public bool AnyTogglesOn()
-        {
-            foreach (Toggle t in Members())
-                if (t.isOn) return true;
-            return false;
-        }
-
-        public void SetAllTogglesOff()
-        {
-            foreach (Toggle t in new List<Toggle>(Members())) t.isOn = false;
-        }
     }
 
     public class Slider : Selectable
@@ -331,9 +245,6 @@ namespace UnityEngine.UI
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
 
-        [SerializeField] private float m_MinValue;
-        [SerializeField] private float m_MaxValue = 1f;
-        [SerializeField] private bool m_WholeNumbers;
         [SerializeField] private float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
@@ -345,25 +256,6 @@ namespace UnityEngine.UI
                 m_OnValueChanged.m_Owner = this;
                 return m_OnValueChanged;
             }
-            set { m_OnValueChanged = value; }
-        }
-
-        public float minValue
-        {
-            get { return m_MinValue; }
-            set { m_MinValue = value; Set(m_Value, true); }
-        }
-
-        public float maxValue
-        {
-            get { return m_MaxValue; }
-            set { m_MaxValue = value; Set(m_Value, true); }
-        }
-
-        public bool wholeNumbers
-        {
-            get { return m_WholeNumbers; }
-            set { m_WholeNumbers = value; Set(m_Value, true); }
         }
 
         public virtual float value
@@ -372,19 +264,9 @@ namespace UnityEngine.UI
             set { Set(value, true); }
         }
 
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value); }
-            set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-        }
-
-        public void SetValueWithoutNotify(float input) { Set(input, false); }
-
         private void Set(float input, bool notify)
         {
-            float lo = Math.Min(m_MinValue, m_MaxValue), hi = Math.Max(m_MinValue, m_MaxValue);
-            float v = Mathf.Clamp(input, lo, hi);
-            if (m_WholeNumbers) v = Mathf.Round(v);
+            float v = Mathf.Clamp(input, 0f, 1f);
             if (v == m_Value) return;
             m_Value = v;
             if (notify) onValueChanged.Invoke(v);
@@ -394,7 +276,6 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         [SerializeField] private string m_Text = string.Empty;
-        [SerializeField] private int m_CharacterLimit;
 
         public string text
         {
@@ -402,48 +283,23 @@ namespace UnityEngine.UI
             set
             {
                 string v = value ?? string.Empty;
-                if (m_CharacterLimit > 0 && v.Length > m_CharacterLimit) v = v.Substring(0, m_CharacterLimit);
                 m_Text = v;
             }
         }
-
-        public int characterLimit
-        {
-            get { return m_CharacterLimit; }
-            set { m_CharacterLimit = Math.Max(0, value); }
-        }
     }
 
-    public class Graphic : UIBehaviour
-    {
-        [SerializeField] private Color m_Color = Color.white;
-
-        public virtual Color color
-        {
-            get { return m_Color; }
-            set { m_Color = value; }
-        }
-
-        public RectTransform rectTransform { get { return transform as RectTransform; } }
-    }
+    public class Graphic : UIBehaviour { }
 
     public class MaskableGraphic : Graphic { }
 
     public class Text : MaskableGraphic
     {
         [SerializeField] private string m_Text = string.Empty;
-        [SerializeField] private int m_FontSize = 14;
 
         public virtual string text
         {
             get { return m_Text; }
             set { m_Text = value ?? string.Empty; }
-        }
-
-        public int fontSize
-        {
-            get { return m_FontSize; }
-            set { m_FontSize = value; }
         }
     }
 
@@ -463,32 +319,5 @@ namespace UnityEngine.UI
             get { return m_FillAmount; }
             set { m_FillAmount = Mathf.Clamp01(value); }
         }
-    }
-
-    public class RawImage : MaskableGraphic
-    {
-        [SerializeField] private Texture m_Texture;
-
-        public Texture texture
-        {
-            get { return m_Texture; }
-            set { m_Texture = value; }
-        }
-    }
-}
-
-namespace UnityEngine
-{
-    public class Canvas : Behaviour { }
-
-    public class CanvasGroup : Behaviour
-    {
-        [SerializeField] private float m_Alpha = 1f;
-        [SerializeField] private bool m_Interactable = true;
-        [SerializeField] private bool m_BlocksRaycasts = true;
-
-        public float alpha { get { return m_Alpha; } set { m_Alpha = Mathf.Clamp01(value); } }
-        public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
-        public bool blocksRaycasts { get { return m_BlocksRaycasts; } set { m_BlocksRaycasts = value; } }
     }
 }
