@@ -115,6 +115,7 @@ public class GameUI : MonoBehaviour
             {
                 eliminateTime = 0;
                 RaceScene.instance.eliminateCar();
+                updateRankIdx(RaceScene.instance.getPlayerRankIdx());
             }
         }
     }

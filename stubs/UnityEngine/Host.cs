@@ -129,29 +129,24 @@ namespace UnityEngine
 
         public static void PointerDown(GameObject go)
         {
-            if (!Object.Alive(go)) return;
-            RunEvent(() =>
-            {
-                foreach (Component c in go.m_Components.ToArray())
-                {
-                    IPointerDownHandler h = c as IPointerDownHandler;
-                    if (h == null || c.m_Destroyed) continue;
-                    try { h.OnPointerDown(new PointerEventData(null)); }
-                    catch (Exception e) { ReportException(e); }
-                }
-            });
+            SendPointer<IPointerDownHandler>(go, h => h.OnPointerDown(new PointerEventData(null)));
         }
 
         public static void PointerUp(GameObject go)
+        {
+            SendPointer<IPointerUpHandler>(go, h => h.OnPointerUp(new PointerEventData(null)));
+        }
+
+        private static void SendPointer<T>(GameObject go, Action<T> send) where T : class
         {
             if (!Object.Alive(go)) return;
             RunEvent(() =>
             {
                 foreach (Component c in go.m_Components.ToArray())
                 {
-                    IPointerUpHandler h = c as IPointerUpHandler;
+                    T h = c as T;
                     if (h == null || c.m_Destroyed) continue;
-                    try { h.OnPointerUp(new PointerEventData(null)); }
+                    try { send(h); }
                     catch (Exception e) { ReportException(e); }
                 }
             });
