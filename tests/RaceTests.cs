@@ -64,6 +64,20 @@ public class RaceTests
         Host.Run(0.5f);
     }
 
+    // Puts the given cars ahead (nodes 1-12 passed) and makes eliminations come every second.
+    static void LeadAndEliminateFast(IEnumerable<XCarController> cars)
+    {
+        foreach (XCarController c in cars)
+        {
+            for (int i = 1; i <= 12; i++)
+            {
+                c.addDetectedPoint(i);
+            }
+        }
+        Host.Run(0.3f);
+        GameUI.instance.eliminateInterval = 1f;
+    }
+
     static XCarController[] Ai(RaceScene race)
     {
         return race.getAllRankedRacers().Where(c => c != race.playerCar).ToArray();
@@ -143,12 +157,7 @@ public class RaceTests
 
         race = StartRace(0, 1);
         Host.Run(3.5f);
-        for (int i = 1; i <= 12; i++)
-        {
-            race.playerCar.addDetectedPoint(i);
-        }
-        Host.Run(0.3f);
-        GameUI.instance.eliminateInterval = 1f;
+        LeadAndEliminateFast(new[] { race.playerCar });
         Assert.True(Host.RunUntil(() => race.getRacerCount() == 4, 3f));
         Assert.Equal("1/4", GameUI.instance.rankTxt.text);
         Assert.Empty(Host.Errors);
@@ -300,12 +309,7 @@ public class RaceTests
         RaceScene race = StartRace(0, 1);
         XCarController p = race.playerCar;
         Host.Run(3.5f);
-        for (int i = 1; i <= 12; i++)
-        {
-            p.addDetectedPoint(i);
-        }
-        Host.Run(0.3f);
-        GameUI.instance.eliminateInterval = 1f;
+        LeadAndEliminateFast(new[] { p });
         List<XCarController> out_ = new List<XCarController>();
         for (float t = 0; t < 10f && !GameUI.levelComplete; t += Dt)
         {
@@ -338,15 +342,7 @@ public class RaceTests
         RaceScene race = StartRace(0, 1);
         XCarController p = race.playerCar;
         Host.Run(3.5f);
-        foreach (XCarController c in Ai(race))
-        {
-            for (int i = 1; i <= 12; i++)
-            {
-                c.addDetectedPoint(i);
-            }
-        }
-        Host.Run(0.3f);
-        GameUI.instance.eliminateInterval = 1f;
+        LeadAndEliminateFast(Ai(race));
         Assert.True(Host.RunUntil(() => GameUI.levelComplete, 0.1f));
         Assert.True(p.eliminated);
         Assert.Equal(6, race.getPlayerRankIdx());
