@@ -48,7 +48,6 @@ public class XGlobal : MonoBehaviour
     public static int curBigLv = 0;
     public static int curSubLv = 0;
     public static int curFreeTrialCarIdx = 0;
-    // The SDK stand-in always has a video ready.
     public static bool canFreeRepair = true;
     public static int curCompleteAchieveCount = 0;
     public static int screenW;

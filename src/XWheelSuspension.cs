@@ -10,11 +10,8 @@ public class XWheelSuspension : MonoBehaviour
 
     private Transform trans;
 
-    public bool isAI { get; private set; }
-
     public void init(bool isAI)
     {
-        this.isAI = isAI;
     }
 
     void Awake()

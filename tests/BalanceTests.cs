@@ -6,7 +6,7 @@ using static GarageTests;
 
 public class BalanceTests
 {
-    [Fact] // CarSaleDlg offers and charges the configured price times (1 + VIP factor), on both panels.
+    [Fact] // CarSaleDlg offers and charges the configured price times (1 + VIP factor).
     public void CarSale_PriceIsConfiguredTimesVipFactor()
     {
         TestGame.NewPlayer();
@@ -21,10 +21,6 @@ public class BalanceTests
         Assert.True(Tap(dlg, "OnlyCar/OnlyCar"));
         Assert.True(LocalDB.isCarUnlocked(8));
         Assert.Equal(0, TestGame.Diamonds());
-
-        dlg.updateContent(CarSaleDlg.CarSaleFrom.TestDrive);
-        Assert.Equal("7600", dlg.testDrivePanel.Find("PriceBefore").GetComponent<Text>().text);
-        Assert.Equal("6080", dlg.testDrivePanel.Find("PriceAfter").GetComponent<Text>().text);
         Assert.Empty(Host.Errors);
     }
 

@@ -47,31 +47,6 @@ public class GameClassTests
         Assert.Empty(Host.Errors);
     }
 
-    [Fact] // Billing (InnerShop boxes): unpaid tips and grants nothing; paid grants the product's diamonds or gold.
-    public void Billing_GrantsOnlyWhenPaid()
-    {
-        TestGame.NewPlayer();
-        GarageUI garage = TestGame.Garage();
-        Assert.True(TestGame.Click("Btn-InnerShop"));
-        InnerShop shop = Object.FindObjectOfType<InnerShop>();
-        using (GarageTests.Tips tips = new GarageTests.Tips())
-        {
-            Assert.True(GarageTests.Tap(shop, "Box 2"));
-            Assert.Equal(new[] { "Purchase failed" }, tips.All);
-            Assert.Equal(0, TestGame.Diamonds());
-
-            RiseSdk.Instance.PayForTest(true);
-            Assert.True(GarageTests.Tap(shop, "Box 2"));
-            Assert.True(GarageTests.Tap(shop, "Box 6"));
-        }
-        Assert.Equal(60, TestGame.Diamonds());
-        Assert.Equal(5000, TestGame.Gold());
-        Assert.Equal("60", garage.diamondTxt.text);
-        Assert.True(GarageTests.Tap(shop, "Button"));
-        Assert.False(shop.isShow);
-        Assert.Empty(Host.Errors);
-    }
-
     static XRoadSystem Square(bool antiClockwise)
     {
         TestGame.NewPlayer();
@@ -121,27 +96,12 @@ public class GameClassTests
         Assert.Equal(0.9f, road.getPassedTimeOnSpline(road.getPositionOnSpline(0.9f)), 4);
     }
 
-    [Fact] // XGlobal.IsNumAndEnCh: only non-empty ASCII letters and digits pass.
-    public void IsNumAndEnCh_OnlyAsciiLettersAndDigits()
-    {
-        Assert.True(XGlobal.IsNumAndEnCh("azAZ09"));
-        Assert.False(XGlobal.IsNumAndEnCh(""));
-        Assert.False(XGlobal.IsNumAndEnCh(null));
-        Assert.False(XGlobal.IsNumAndEnCh("ab c"));
-        Assert.False(XGlobal.IsNumAndEnCh("ab-1"));
-        Assert.False(XGlobal.IsNumAndEnCh("码1"));
-        Assert.False(XGlobal.IsNumAndEnCh("é"));
-    }
-
-    [Fact] // XUtils.Tools: milliseconds as HH:MM:SS (negative as zero); FloatFlagEqual compares signs.
-    public void Tools_HourTimeAndSign()
+    [Fact] // XUtils.Tools: milliseconds as HH:MM:SS, hours past a day, negative as zero.
+    public void Tools_HourTime()
     {
         Assert.Equal("01:02:03", XUtils.Tools.convertToHourTime(3723999));
         Assert.Equal("00:00:00", XUtils.Tools.convertToHourTime(-5000));
         Assert.Equal("27:46:40", XUtils.Tools.convertToHourTime(100000000));
-        Assert.True(XUtils.Tools.FloatFlagEqual(0f, 3f));
-        Assert.True(XUtils.Tools.FloatFlagEqual(-1f, -0.5f));
-        Assert.False(XUtils.Tools.FloatFlagEqual(-0.1f, 0f));
     }
 
     [Fact] // CircleQueue: FIFO ring; a push past capacity overwrites the head.

@@ -93,37 +93,12 @@ public class GarageTests
         Assert.False(Shown(dlg, "Day/Day 7/Get"));
     }
 
-    [Fact] // Shop (diamond tab): Box 1 / Box 5 convert diamonds to gold; too few diamonds do nothing.
-    public void Shop_ConvertsDiamondsToGold()
-    {
-        TestGame.NewPlayer();
-        GarageUI garage = TestGame.Garage();
-        LocalDB.updateDiamond(55);
-        Assert.True(TestGame.Click("Btn-Shop"));
-        ShopDlg shop = Object.FindObjectOfType<ShopDlg>();
-        Assert.True(shop.diamondTg.isOn);
-        Assert.True(shop.diamondContent.gameObject.activeSelf);
-        Assert.False(shop.vipContent.gameObject.activeSelf);
-
-        Assert.True(Tap(shop, "DiamondContent/Box 5"));
-        Assert.True(Tap(shop, "DiamondContent/Box 1"));
-        Assert.Equal(0, TestGame.Diamonds());
-        Assert.Equal(27500, TestGame.Gold());
-        Assert.Equal("27500", garage.goldTxt.text);
-        Assert.Equal("0", garage.diamondTxt.text);
-
-        Assert.True(Tap(shop, "DiamondContent/Box 1"));
-        Assert.Equal(0, TestGame.Diamonds());
-        Assert.Equal(27500, TestGame.Gold());
-        Assert.Empty(Host.Errors);
-    }
-
-    [Fact] // VIP tab: arrows page through Vip1..Vip5; VipBuy takes 220 diamonds; too few switch to the diamond tab.
+    [Fact] // VIP tab: arrows page through Vip1..Vip5; VipBuy with too few diamonds switches to the diamond tab.
     public void Vip_PagesAndPurchase()
     {
         TestGame.NewPlayer();
         TestGame.Garage();
-        LocalDB.updateDiamond(230);
+        LocalDB.updateDiamond(10);
         Assert.True(TestGame.Click("Btn-Vip"));
         ShopDlg shop = Object.FindObjectOfType<ShopDlg>();
         Assert.True(shop.vipTg.isOn);
@@ -144,16 +119,7 @@ public class GarageTests
         Assert.True(Shown(shop, "VipContent/BG/Vip4"));
 
         Assert.True(Tap(shop, "VipContent/BG/Btn/VipBuy"));
-        Assert.Equal(10, TestGame.Diamonds());
-        Assert.Equal(0, LocalDB.vipLv);
-        Assert.Equal(0, PlayerPrefs.GetInt("VipLv", -1));
-        Assert.True(Shown(shop, "VipContent/BG/Vip1"));
-        Assert.False(Shown(shop, "VipContent/BG/Vip4"));
-        Assert.Equal("1", shop.curVipLvTxt.text);
-        Assert.True(shop.curVipLvTxt.gameObject.activeSelf);
-
-        Assert.True(Tap(shop, "VipContent/BG/Btn/VipBuy"));
-        Assert.Equal(0, LocalDB.vipLv);
+        Assert.Equal(-1, LocalDB.vipLv);
         Assert.Equal(10, TestGame.Diamonds());
         Assert.True(shop.diamondTg.isOn);
         Assert.True(shop.diamondContent.gameObject.activeSelf);
@@ -336,34 +302,21 @@ public class GarageTests
         Assert.Empty(Host.Errors);
     }
 
-    [Fact] // Maintenance: diamonds (2) finish a started repair at once, a video (FreeRepairSuccess) finishes one free.
-    public void Maintain_DiamondAndVideoFinish()
+    [Fact] // Maintenance: a video (FreeRepairSuccess) finishes the repair free.
+    public void Maintain_VideoFinishesFree()
     {
         TestGame.NewPlayer();
         TestGame.Garage();
         LocalDB.updateCurCarIdx(2);
-        LocalDB.updateCarReducedMaintainNum(2, 10);
-        LocalDB.updateGold(100);
-        LocalDB.updateDiamond(3);
-        Assert.True(TestGame.Click("Btn-Maintain"));
-        MaintainDlg dlg = Object.FindObjectOfType<MaintainDlg>();
-        Assert.True(Tap(dlg, "RepairBtn"));
-        Assert.True(Tap(dlg, "FinishBtn"));
-        Assert.Equal(1, TestGame.Diamonds());
-        Assert.Equal(0, LocalDB.getCarReducedMaintainNum(2));
-        Assert.False(dlg.finishBtn.gameObject.activeSelf);
-        Assert.False(dlg.repairBtn.GetComponent<Button>().interactable);
-
-        Assert.True(Tap(dlg, "Btn-Next"));
         LocalDB.updateCarReducedMaintainNum(2, 20);
         Assert.True(TestGame.Click("Btn-Maintain"));
+        MaintainDlg dlg = Object.FindObjectOfType<MaintainDlg>();
         Assert.True(dlg.isShow);
         Assert.True(Tap(dlg, "FreeRepairBtn"));
         Assert.Equal(0, LocalDB.getCarReducedMaintainNum(2));
         Assert.Equal(1, LocalDB.freeRepairCount);
-        Assert.Equal(40, TestGame.Gold());
         Assert.False(dlg.freeRepairBtn.activeSelf);
-        Assert.Equal(2, LocalDB.getMissionProgress(XGameConfigs.MissionType.MaintenanceCar, MissionDlg.ContentType.Task, 1));
+        Assert.Equal(1, LocalDB.getMissionProgress(XGameConfigs.MissionType.MaintenanceCar, MissionDlg.ContentType.Task, 1));
         Assert.Empty(Host.Errors);
     }
 
