@@ -65,6 +65,8 @@ public class GameUI : MonoBehaviour
 
     void Start()
     {
+        // Elimination matches have no lap UI.
+        lapTxt.gameObject.SetActive(XGlobal.instance.curCfgMatch.type != XGameConfigs.MatchType.Elimination);
         updateLap(0);
         updateRankIdx(RaceScene.instance.getPlayerRankIdx());
         StartCoroutine(playStartCams());
@@ -115,7 +117,10 @@ public class GameUI : MonoBehaviour
             {
                 eliminateTime = 0;
                 RaceScene.instance.eliminateCar();
-                updateRankIdx(RaceScene.instance.getPlayerRankIdx());
+                if (!levelComplete)
+                {
+                    updateRankIdx(RaceScene.instance.getPlayerRankIdx());
+                }
             }
         }
     }
@@ -239,6 +244,11 @@ public class GameUI : MonoBehaviour
             brakeBtn.interactable = type == GuideItem.GuideType.Brake || type == GuideItem.GuideType.Drift;
             nitroBtn.interactable = type == GuideItem.GuideType.Nitro1 || type == GuideItem.GuideType.Nitro2;
         }
+    }
+
+    public void onCamClick()
+    {
+        XCarCamera.instance.changeCamMode();
     }
 
     public void hideGuide()

@@ -1024,8 +1024,8 @@ public class XCarController : MonoBehaviour {
             // Reverse is capped at a fifth of the top speed. Braking while reversing pushes
             // backward.
             float reverseSpeed = topSpeed / 5f;
-            if (currentSpeed >= reverseSpeed) {
-                currentSpeed = reverseSpeed;
+            if (currentSpeed <= -reverseSpeed) {
+                currentSpeed = -reverseSpeed;
                 currentAcceleration = 0;
             } else if (braking) {
                 currentAcceleration = -curMaxAcceleration * torqueCurve.Evaluate (currentSpeed / topSpeed);

@@ -146,7 +146,7 @@ public class RaceTests
         Assert.Empty(Host.Errors);
     }
 
-    // Rule: the HUD shows the match's lap count and the player's rank over the racers left, from the start and after eliminations.
+    // Rule: the HUD shows the match's lap count (none in an elimination match) and the player's rank over the racers left, from the start and after eliminations.
     [Fact]
     public void HudShowsLapsAndRankOverTheRacersLeft()
     {
@@ -156,6 +156,7 @@ public class RaceTests
         Assert.Equal(race.getPlayerRankIdx() + "/6", GameUI.instance.rankTxt.text);
 
         race = StartRace(0, 1);
+        Assert.False(GameUI.instance.lapTxt.gameObject.activeSelf);
         Host.Run(3.5f);
         LeadAndEliminateFast(new[] { race.playerCar });
         Assert.True(Host.RunUntil(() => race.getRacerCount() == 4, 3f));
@@ -346,6 +347,7 @@ public class RaceTests
         Assert.True(Host.RunUntil(() => GameUI.levelComplete, 0.1f));
         Assert.True(p.eliminated);
         Assert.Equal(6, race.getPlayerRankIdx());
+        Assert.Equal("6/6", GameUI.instance.rankTxt.text);
         Assert.Equal(0, LocalDB.getSubLevelStar(0, 1));
         Assert.All(Ai(race), c => Assert.False(c.eliminated));
         float time = p.totalRunTime;
@@ -488,7 +490,7 @@ public class RaceTests
         Assert.Empty(Host.Errors);
     }
 
-    // Job: the camera mode cycles Mode1 → Mode2 → Mode3 → Mode1, each applied to the view and saved in LocalDB.camMode.
+    // Job: the HUD's camera button cycles Mode1 → Mode2 → Mode3 → Mode1, each applied to the view and saved in LocalDB.camMode.
     [Fact]
     public void CameraModeCyclesAndIsSaved()
     {
@@ -507,8 +509,7 @@ public class RaceTests
         int[] modes = { 2, 0, 1 };
         foreach (int mode in modes)
         {
-            XCarCamera.instance.changeCamMode();
-            Host.Frame();
+            Assert.True(TestGame.Click("Cam"));
             Assert.Equal(mode, LocalDB.camMode);
             Assert.Equal(mode, PlayerPrefs.GetInt("CamMode", -1));
             Assert.Equal(mode == 1 ? 8f : 6f, dis(), 0.05f);
@@ -525,12 +526,14 @@ public class RaceTests
         Assert.Empty(Host.Errors);
     }
 
-    // Job: the light beam's alpha is its curve at (angle between its up and the camera's forward) / maxAngle.
+    // Job: the light beam is seen from the chase camera; its alpha is its curve at (angle between its up and the camera's forward) / maxAngle.
     [Fact]
     public void LightRayAlphaFollowsTheViewAngle()
     {
         RaceScene race = StartRace(0, 0);
         CarLightRay ray = race.playerCar.trans.Find("LightRay").GetComponent<CarLightRay>();
+        Host.Run(0.1f);
+        Assert.True(ray.meshRenderer.material.color.a > 0.5f);
         XCarCamera.instance.enabled = false;
         Transform cam = Camera.main.transform;
         float[] angles = { 0f, 30f, 60f, 90f, 150f };
@@ -543,6 +546,24 @@ public class RaceTests
             Host.Run(0.1f);
             Assert.Equal(alphas[i], ray.meshRenderer.material.color.a, 0.03f);
         }
+        Assert.Empty(Host.Errors);
+    }
+
+    // Rule: holding the brake reverses the car at no more than a fifth of its top speed.
+    [Fact]
+    public void ReverseIsCappedAtAFifthOfTopSpeed()
+    {
+        RaceScene race = StartRace(0, 0);
+        XCarController car = race.playerCar;
+        Host.PointerDown(race.uiBrakeL.gameObject);
+        Assert.True(Host.RunUntil(() => car.state == XCarController.CarState.Reverse, 3f));
+        float slowest = 0;
+        for (float t = 0; t < 4f; t += Dt)
+        {
+            Host.Frame(Dt);
+            slowest = Mathf.Min(slowest, car.currentSpeedKPH);
+        }
+        Assert.InRange(slowest, -car.topSpeedKPH / 5f - 1f, -car.topSpeedKPH / 5f + 1f);
         Assert.Empty(Host.Errors);
     }
 
