@@ -4,17 +4,15 @@ using UnityEngine;
 public class GoSpline
 {
     private Vector3[] nodes;
-    private bool useStraightLines;
 
     public GoSpline(Vector3[] nodes, bool useStraightLines = false)
     {
         this.nodes = nodes;
-        this.useStraightLines = useStraightLines;
     }
 
     /// <summary>
-    /// The point at t (0..1) along the path: straight segments, or a Catmull-Rom curve through
-    /// every node, each segment taking an equal share of t.
+    /// The point at t (0..1) along the path: a Catmull-Rom curve through every node, each segment
+    /// taking an equal share of t.
     /// </summary>
     public Vector3 getPointOnPath(float t)
     {
@@ -28,10 +26,6 @@ public class GoSpline
         float u = f - i;
         Vector3 p1 = nodes[i];
         Vector3 p2 = nodes[i + 1];
-        if (useStraightLines)
-        {
-            return Vector3.Lerp(p1, p2, u);
-        }
         Vector3 p0 = i > 0 ? nodes[i - 1] : p1;
         Vector3 p3 = i + 2 < nodes.Length ? nodes[i + 2] : p2;
         float u2 = u * u;

@@ -14,9 +14,7 @@ public enum GoLookAtType
 [Flags]
 public enum GoShakeType
 {
-    Position = 1,
-    Scale = 2,
-    Eulers = 4
+    Position = 1
 }
 
 public abstract class AbstractGoTween
@@ -88,7 +86,6 @@ public class GoTweenConfig
     {
         public string name;
         public float end;
-        public bool isRelative;
         private PropertyInfo info;
         private float start;
 
@@ -96,10 +93,6 @@ public class GoTweenConfig
         {
             info = target.GetType().GetProperty(name);
             start = (float)info.GetValue(target);
-            if (isRelative)
-            {
-                end += start;
-            }
         }
 
         public override void tick(object target, float t)
@@ -111,29 +104,18 @@ public class GoTweenConfig
     private class PathProperty : Property
     {
         public GoSpline path;
-        public bool isRelative;
         public GoLookAtType lookAtType;
         public Transform lookTarget;
-        private Vector3 start;
 
-        public override void prepare(object target)
-        {
-            start = ((Transform)target).position;
-        }
+        public override void prepare(object target) { }
 
         public override void tick(object target, float t)
         {
             Transform trans = (Transform)target;
-            Vector3 pos = path.getPointOnPath(t);
-            trans.position = isRelative ? start + pos : pos;
+            trans.position = path.getPointOnPath(t);
             if (lookAtType == GoLookAtType.TargetTransform && lookTarget != null)
             {
                 trans.LookAt(lookTarget.position);
-            }
-            else if (lookAtType == GoLookAtType.NextPathNode && t < 1f)
-            {
-                Vector3 ahead = path.getPointOnPath(Mathf.Min(t + 0.01f, 1f));
-                trans.LookAt(isRelative ? start + ahead : ahead);
             }
         }
     }
@@ -141,15 +123,11 @@ public class GoTweenConfig
     private class ShakeProperty : Property
     {
         public Vector3 magnitude;
-        public int frameMod;
-        public bool useLocal;
         private Vector3 origin;
-        private int frames;
 
         public override void prepare(object target)
         {
-            Transform trans = (Transform)target;
-            origin = useLocal ? trans.localPosition : trans.position;
+            origin = ((Transform)target).position;
         }
 
         public override void tick(object target, float t)
@@ -157,40 +135,33 @@ public class GoTweenConfig
             Transform trans = (Transform)target;
             Vector3 pos = origin;
             // The shake fades out over the tween and ends where it began.
-            if (t < 1f && frames++ % frameMod == 0)
+            if (t < 1f)
             {
                 float fade = 1f - t;
                 pos += new Vector3(UnityEngine.Random.Range(-magnitude.x, magnitude.x), UnityEngine.Random.Range(-magnitude.y, magnitude.y),
                     UnityEngine.Random.Range(-magnitude.z, magnitude.z)) * fade;
             }
-            if (useLocal)
-            {
-                trans.localPosition = pos;
-            }
-            else
-            {
-                trans.position = pos;
-            }
+            trans.position = pos;
         }
     }
 
     public List<Property> properties = new List<Property>();
 
-    public GoTweenConfig floatProp(string propertyName, float endValue, bool isRelative = false)
+    public GoTweenConfig floatProp(string propertyName, float endValue)
     {
-        properties.Add(new FloatProperty { name = propertyName, end = endValue, isRelative = isRelative });
+        properties.Add(new FloatProperty { name = propertyName, end = endValue });
         return this;
     }
 
     public GoTweenConfig positionPath(GoSpline path, bool isRelative = false, GoLookAtType lookAtType = GoLookAtType.None, Transform lookTarget = null)
     {
-        properties.Add(new PathProperty { path = path, isRelative = isRelative, lookAtType = lookAtType, lookTarget = lookTarget });
+        properties.Add(new PathProperty { path = path, lookAtType = lookAtType, lookTarget = lookTarget });
         return this;
     }
 
-    public GoTweenConfig shake(Vector3 shakeMagnitude, GoShakeType shakeType = GoShakeType.Position, int frameMod = 1, bool useLocalProperties = false)
+    public GoTweenConfig shake(Vector3 shakeMagnitude, GoShakeType shakeType = GoShakeType.Position)
     {
-        properties.Add(new ShakeProperty { magnitude = shakeMagnitude, frameMod = Mathf.Max(frameMod, 1), useLocal = useLocalProperties });
+        properties.Add(new ShakeProperty { magnitude = shakeMagnitude });
         return this;
     }
 }

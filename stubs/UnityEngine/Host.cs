@@ -11,7 +11,7 @@ namespace UnityEngine
     // The stand-in's own API: what Unity's player loop would do, driven by the example and the tests.
     public static class Host
     {
-        internal enum WaitKind { NextFrame, Seconds, FixedUpdate, Coroutine }
+        internal enum WaitKind { NextFrame, Seconds, FixedUpdate }
 
         private static readonly Dictionary<string, Action> s_Scenes = new Dictionary<string, Action>();
         private static readonly List<GameObject> s_Objects = new List<GameObject>();
@@ -218,15 +218,6 @@ namespace UnityEngine
             foreach (Transform ch in go.transform.m_Children) CollectTree(ch.gameObject, all);
         }
 
-        internal static IEnumerable<GameObject> LiveObjects()
-        {
-            for (int i = 0; i < s_Objects.Count; i++)
-            {
-                GameObject go = s_Objects[i];
-                if (!go.m_Destroyed) yield return go;
-            }
-        }
-
         internal static IEnumerable<Object> FindLive(Type type)
         {
             for (int i = 0; i < s_Objects.Count; i++)
@@ -297,10 +288,7 @@ namespace UnityEngine
                     mb.m_Started = true;
                     any = true;
                     MethodInfo m = Messages.Get(mb.GetType()).Start;
-                    if (m == null) continue;
-                    object r = Invoke(mb, m, null);
-                    IEnumerator routine = r as IEnumerator;
-                    if (routine != null && !mb.m_Destroyed && mb.m_GameObject.activeInHierarchy) StartCoroutine(mb, routine);
+                    if (m != null) Invoke(mb, m, null);
                 }
             }
         }
@@ -354,7 +342,7 @@ namespace UnityEngine
         {
             Coroutine co = new Coroutine();
             co.m_Owner = owner;
-            co.m_Stack.Push(routine);
+            co.m_Routine = routine;
             s_Coroutines.Add(co);
             Advance(co);
             return co;
@@ -368,57 +356,37 @@ namespace UnityEngine
 
         private static void Advance(Coroutine co)
         {
-            while (true)
+            if (co.m_Done) return;
+            if (!OwnerRunning(co)) { co.m_Done = true; return; }
+            IEnumerator top = co.m_Routine;
+            bool moved;
+            try
             {
-                if (co.m_Done) return;
-                if (!OwnerRunning(co)) { co.m_Done = true; return; }
-                IEnumerator top = co.m_Stack.Peek();
-                bool moved;
-                try
-                {
-                    moved = top.MoveNext();
-                }
-                catch (Exception e)
-                {
-                    ReportException(e);
-                    co.m_Done = true;
-                    return;
-                }
-                if (co.m_Done) return;
-                if (!moved)
-                {
-                    co.m_Stack.Pop();
-                    if (co.m_Stack.Count == 0) { co.m_Done = true; return; }
-                    continue;
-                }
-                object y = top.Current;
-                co.m_SuspendFrame = Time.frameCount;
-                co.m_WaitFor = null;
-                if (y is WaitForSeconds)
-                {
-                    co.m_Wait = WaitKind.Seconds;
-                    co.m_ResumeTime = Time.s_Time + ((WaitForSeconds)y).m_Seconds;
-                }
-                else if (y is WaitForFixedUpdate)
-                {
-                    co.m_Wait = WaitKind.FixedUpdate;
-                    co.m_Stamp = s_FixedStamp;
-                }
-                else if (y is Coroutine)
-                {
-                    co.m_Wait = WaitKind.Coroutine;
-                    co.m_WaitFor = (Coroutine)y;
-                }
-                else if (y is IEnumerator)
-                {
-                    co.m_Stack.Push((IEnumerator)y);
-                    continue;
-                }
-                else
-                {
-                    co.m_Wait = WaitKind.NextFrame;
-                }
+                moved = top.MoveNext();
+            }
+            catch (Exception e)
+            {
+                ReportException(e);
+                co.m_Done = true;
                 return;
+            }
+            if (co.m_Done) return;
+            if (!moved) { co.m_Done = true; return; }
+            object y = top.Current;
+            co.m_SuspendFrame = Time.frameCount;
+            if (y is WaitForSeconds)
+            {
+                co.m_Wait = WaitKind.Seconds;
+                co.m_ResumeTime = Time.s_Time + ((WaitForSeconds)y).m_Seconds;
+            }
+            else if (y is WaitForFixedUpdate)
+            {
+                co.m_Wait = WaitKind.FixedUpdate;
+                co.m_Stamp = s_FixedStamp;
+            }
+            else
+            {
+                co.m_Wait = WaitKind.NextFrame;
             }
         }
 
@@ -434,7 +402,6 @@ namespace UnityEngine
                 {
                     case WaitKind.NextFrame: ready = Time.frameCount > co.m_SuspendFrame; break;
                     case WaitKind.Seconds: ready = Time.frameCount > co.m_SuspendFrame && Time.s_Time + 1e-6 >= co.m_ResumeTime; break;
-                    case WaitKind.Coroutine: ready = co.m_WaitFor == null || co.m_WaitFor.m_Done; break;
                     default: ready = false; break;
                 }
                 if (ready) Advance(co);

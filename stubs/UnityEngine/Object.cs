@@ -362,13 +362,12 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_Owner;
-        internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
+        internal IEnumerator m_Routine;
         internal bool m_Done;
         internal Host.WaitKind m_Wait;
         internal double m_ResumeTime;
         internal int m_SuspendFrame;
         internal long m_Stamp;
-        internal Coroutine m_WaitFor;
 
         internal Coroutine() { }
     }

@@ -7,7 +7,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         [SerializeField] private float m_Mass = 1f;
-        [SerializeField] private float m_AngularDrag = 0.05f;
         [SerializeField] private bool m_IsKinematic;
         [SerializeField] private Vector3 m_CenterOfMass;
         private Vector3 m_Velocity;
@@ -32,7 +31,6 @@ namespace UnityEngine
             set { m_Mass = Math.Max(1e-7f, value); }
         }
 
-        public float angularDrag { get { return m_AngularDrag; } }
         public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
         public Vector3 centerOfMass { get { return m_CenterOfMass; } set { m_CenterOfMass = value; } }
     }
@@ -199,9 +197,7 @@ namespace UnityEngine
                 Vector3 v = rb.velocity;
                 v += g * dt;
                 Vector3 w = rb.angularVelocity;
-                if (rb.angularDrag > 0f) w *= Math.Max(0f, 1f - rb.angularDrag * dt);
                 rb.velocity = v;
-                rb.angularVelocity = w;
                 Transform t = rb.transform;
                 t.position = t.position + v * dt;
                 float wm = w.magnitude;

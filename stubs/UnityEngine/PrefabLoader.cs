@@ -236,50 +236,22 @@ namespace UnityEngine
         private static GameObject LoadPrefab(string path)
         {
             GameObject go;
-            if (s_Prefabs.TryGetValue(path, out go) && Object.Alive(go)) return go;
+            if (s_Prefabs.TryGetValue(path, out go)) return go;
             string file = FileFor(path);
             if (!File.Exists(file)) return null;
             JsonDocumentOptions opts = new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true };
             using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file), opts))
             {
-                Ctx ctx = new Ctx { path = path };
                 List<KeyValuePair<Component, JsonElement>> fields = new List<KeyValuePair<Component, JsonElement>>();
-                go = BuildNode(Path.GetFileName(path), doc.RootElement, null, ctx, fields);
-                ctx.root = go;
+                go = BuildNode(Path.GetFileName(path), doc.RootElement, null, fields);
                 s_Prefabs[path] = go;
-                try
-                {
-                    foreach (KeyValuePair<Component, JsonElement> kv in fields)
-                        ApplyObject(kv.Key, kv.Key.GetType(), kv.Value, ctx, ObjectPath(kv.Key.gameObject));
-                }
-                catch
-                {
-                    s_Prefabs.Remove(path);
-                    throw;
-                }
+                foreach (KeyValuePair<Component, JsonElement> kv in fields)
+                    ApplyObject(kv.Key, kv.Key.GetType(), kv.Value, go);
             }
             return go;
         }
 
-        private sealed class Ctx
-        {
-            public string path;
-            public GameObject root;
-        }
-
-        private static string ObjectPath(GameObject go)
-        {
-            string p = go.name;
-            for (Transform t = go.transform.m_Parent; t != null; t = t.m_Parent) p = t.name + "/" + p;
-            return p;
-        }
-
-        private static Exception Bad(Ctx ctx, string where, string message)
-        {
-            return new InvalidDataException("Prefab '" + ctx.path + "' (" + where + "): " + message);
-        }
-
-        private static GameObject BuildNode(string name, JsonElement e, Transform parent, Ctx ctx, List<KeyValuePair<Component, JsonElement>> fields)
+        private static GameObject BuildNode(string name, JsonElement e, Transform parent, List<KeyValuePair<Component, JsonElement>> fields)
         {
             GameObject go = new GameObject(name, false);
             if (parent != null)
@@ -287,15 +259,12 @@ namespace UnityEngine
                 go.transform.m_Parent = parent;
                 parent.m_Children.Add(go.transform);
             }
-            if (e.ValueKind != JsonValueKind.Object) throw Bad(ctx, name, "an object description must be a JSON object");
-            string where = ObjectPath(go);
             JsonElement v;
             if (e.TryGetProperty("active", out v)) go.m_ActiveSelf = v.GetBoolean();
-            if (e.TryGetProperty("layer", out v))
-                go.layer = v.ValueKind == JsonValueKind.Number ? v.GetInt32() : LayerMask.NameToLayer(v.GetString());
+            if (e.TryGetProperty("layer", out v)) go.layer = LayerMask.NameToLayer(v.GetString());
             if (e.TryGetProperty("tag", out v)) go.tag = v.GetString();
-            if (e.TryGetProperty("position", out v)) go.transform.m_LocalPosition = (Vector3)Convert(v, typeof(Vector3), ctx, where);
-            if (e.TryGetProperty("rotation", out v)) go.transform.m_LocalRotation = Quaternion.Euler((Vector3)Convert(v, typeof(Vector3), ctx, where));
+            if (e.TryGetProperty("position", out v)) go.transform.m_LocalPosition = (Vector3)Convert(v, typeof(Vector3), null);
+            if (e.TryGetProperty("rotation", out v)) go.transform.m_LocalRotation = Quaternion.Euler((Vector3)Convert(v, typeof(Vector3), null));
             if (e.TryGetProperty("components", out v))
             {
                 HashSet<Component> listed = new HashSet<Component>();
@@ -306,7 +275,7 @@ namespace UnityEngine
                     if (p.Name == "RectTransform") c = go.MakeRectTransform();
                     else
                     {
-                        Type t = FindComponentType(p.Name, ctx, where);
+                        Type t = FindComponentType(p.Name);
                         c = null;
                         foreach (Component existing in go.m_Components)
                             if (existing.GetType() == t && !listed.Contains(existing)) { c = existing; break; }
@@ -314,23 +283,16 @@ namespace UnityEngine
                     }
                     listed.Add(c);
                     if (p.Value.ValueKind == JsonValueKind.Object) fields.Add(new KeyValuePair<Component, JsonElement>(c, p.Value));
-                    else if (p.Value.ValueKind != JsonValueKind.Null) throw Bad(ctx, where, "component '" + p.Name + "' must be given a JSON object");
                 }
             }
             if (e.TryGetProperty("children", out v))
             {
-                foreach (JsonProperty p in v.EnumerateObject()) BuildNode(p.Name, p.Value, go.transform, ctx, fields);
-            }
-            foreach (JsonProperty p in e.EnumerateObject())
-            {
-                if (p.Name != "active" && p.Name != "layer" && p.Name != "tag" && p.Name != "position" && p.Name != "rotation"
-                    && p.Name != "components" && p.Name != "children")
-                    throw Bad(ctx, where, "unknown key '" + p.Name + "'");
+                foreach (JsonProperty p in v.EnumerateObject()) BuildNode(p.Name, p.Value, go.transform, fields);
             }
             return go;
         }
 
-        private static Type FindComponentType(string name, Ctx ctx, string where)
+        private static Type FindComponentType(string name)
         {
             Type t;
             if (s_Types.TryGetValue(name, out t)) return t;
@@ -347,14 +309,12 @@ namespace UnityEngine
                 }
                 t = ScanTypes(name);
             }
-            if (t == null) throw Bad(ctx, where, "no component type named '" + name + "'");
             s_Types[name] = t;
             return t;
         }
 
         private static Type ScanTypes(string name)
         {
-            Type found = null;
             foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type[] types;
@@ -363,31 +323,20 @@ namespace UnityEngine
                 foreach (Type t in types)
                 {
                     if (t == null || t.Name != name || t.IsAbstract || t.IsGenericTypeDefinition) continue;
-                    if (!typeof(Component).IsAssignableFrom(t)) continue;
-                    if (found != null && found != t)
-                        throw new InvalidDataException("Component type name '" + name + "' is ambiguous: " + found.FullName + ", " + t.FullName);
-                    found = t;
+                    if (typeof(Component).IsAssignableFrom(t)) return t;
                 }
             }
-            return found;
+            return null;
         }
 
         // Fills the members of target (a component, or a boxed struct / class instance) from a JSON object.
-        private static void ApplyObject(object target, Type type, JsonElement obj, Ctx ctx, string where)
+        private static void ApplyObject(object target, Type type, JsonElement obj, GameObject root)
         {
-            List<JsonProperty> props = new List<JsonProperty>(obj.EnumerateObject());
-            if (target is UI.Slider)
+            foreach (JsonProperty p in obj.EnumerateObject())
             {
-                // the value is clamped to the range, so the range goes first
-                props.Sort((a, b) => (a.Name == "value" ? 1 : 0).CompareTo(b.Name == "value" ? 1 : 0));
-            }
-            foreach (JsonProperty p in props)
-            {
-                string w = where + " " + type.Name + "." + p.Name;
                 FieldInfo f;
                 PropertyInfo pi;
                 FindMember(type, p.Name, out f, out pi);
-                if (f == null && pi == null) throw Bad(ctx, where, type.Name + " has no serializable member '" + p.Name + "'");
                 Type mt = f != null ? f.FieldType : pi.PropertyType;
                 if (typeof(UnityEventBase).IsAssignableFrom(mt) && (p.Value.ValueKind == JsonValueKind.String || p.Value.ValueKind == JsonValueKind.Array))
                 {
@@ -401,7 +350,7 @@ namespace UnityEngine
                     else foreach (JsonElement m in p.Value.EnumerateArray()) ev.AddPersistentCall(m.GetString());
                     continue;
                 }
-                object value = Convert(p.Value, mt, ctx, w);
+                object value = Convert(p.Value, mt, root);
                 if (f != null) f.SetValue(target, value);
                 else pi.SetValue(target, value);
             }
@@ -435,140 +384,81 @@ namespace UnityEngine
 
         private static float F(JsonElement e) { return (float)e.GetDouble(); }
 
-        private static float[] Floats(JsonElement e, Ctx ctx, string where, int min, int max)
+        private static float[] Floats(JsonElement e)
         {
-            if (e.ValueKind != JsonValueKind.Array) throw Bad(ctx, where, "expected an array of numbers");
-            int n = e.GetArrayLength();
-            if (n < min || n > max) throw Bad(ctx, where, "expected " + min + (max != min ? ".." + max : "") + " numbers");
-            float[] r = new float[n];
+            float[] r = new float[e.GetArrayLength()];
             int i = 0;
             foreach (JsonElement x in e.EnumerateArray()) r[i++] = F(x);
             return r;
         }
 
-        private static object Convert(JsonElement e, Type t, Ctx ctx, string where)
-        {
-            try
-            {
-                return ConvertCore(e, t, ctx, where);
-            }
-            catch (InvalidOperationException ex)
-            {
-                throw Bad(ctx, where, "value " + e.GetRawText() + " does not fit " + t.Name + " (" + ex.Message + ")");
-            }
-            catch (FormatException ex)
-            {
-                throw Bad(ctx, where, "value " + e.GetRawText() + " does not fit " + t.Name + " (" + ex.Message + ")");
-            }
-        }
-
-        private static object ConvertCore(JsonElement e, Type t, Ctx ctx, string where)
+        private static object Convert(JsonElement e, Type t, GameObject root)
         {
             if (e.ValueKind == JsonValueKind.Null)
                 return t.IsValueType ? Activator.CreateInstance(t) : null;
             if (t == typeof(string)) return e.ValueKind == JsonValueKind.String ? e.GetString() : e.GetRawText();
             if (t == typeof(bool)) return e.GetBoolean();
-            if (t.IsEnum)
-            {
-                if (e.ValueKind == JsonValueKind.Number) return Enum.ToObject(t, e.GetInt64());
-                object r;
-                if (!Enum.TryParse(t, e.GetString(), false, out r)) throw Bad(ctx, where, "'" + e.GetString() + "' is not a " + t.Name);
-                return r;
-            }
+            if (t.IsEnum) return Enum.Parse(t, e.GetString());
             if (t.IsPrimitive || t == typeof(decimal))
             {
-                if (e.ValueKind != JsonValueKind.Number) throw Bad(ctx, where, "expected a number");
                 if (t == typeof(float)) return (float)e.GetDouble();
                 if (t == typeof(double)) return e.GetDouble();
                 return System.Convert.ChangeType(e.GetDecimal(), t, CultureInfo.InvariantCulture);
             }
             if (t == typeof(Vector3))
             {
-                float[] f = Floats(e, ctx, where, 2, 3);
+                float[] f = Floats(e);
                 return new Vector3(f[0], f[1], f.Length > 2 ? f[2] : 0f);
-            }
-            if (t == typeof(Vector2))
-            {
-                float[] f = Floats(e, ctx, where, 2, 2);
-                return new Vector2(f[0], f[1]);
-            }
-            if (t == typeof(Quaternion))
-            {
-                float[] f = Floats(e, ctx, where, 3, 4);
-                return f.Length == 3 ? Quaternion.Euler(f[0], f[1], f[2]) : new Quaternion(f[0], f[1], f[2], f[3]);
             }
             if (t == typeof(Color))
             {
-                float[] f = Floats(e, ctx, where, 3, 4);
+                float[] f = Floats(e);
                 return new Color(f[0], f[1], f[2], f.Length > 3 ? f[3] : 1f);
             }
             if (t == typeof(Keyframe))
             {
-                float[] f = Floats(e, ctx, where, 2, 2);
+                float[] f = Floats(e);
                 return new Keyframe(f[0], f[1]);
-            }
-            if (t == typeof(Bounds))
-            {
-                if (e.ValueKind != JsonValueKind.Array || e.GetArrayLength() != 2) throw Bad(ctx, where, "a Bounds is [[center],[size]]");
-                return new Bounds((Vector3)Convert(e[0], typeof(Vector3), ctx, where), (Vector3)Convert(e[1], typeof(Vector3), ctx, where));
             }
             if (t == typeof(AnimationCurve))
             {
-                if (e.ValueKind != JsonValueKind.Array) throw Bad(ctx, where, "an AnimationCurve is [[time, value], ...]");
                 List<Keyframe> keys = new List<Keyframe>();
-                foreach (JsonElement k in e.EnumerateArray()) keys.Add((Keyframe)Convert(k, typeof(Keyframe), ctx, where));
+                foreach (JsonElement k in e.EnumerateArray()) keys.Add((Keyframe)Convert(k, typeof(Keyframe), root));
                 return new AnimationCurve(keys.ToArray());
             }
             if (typeof(Object).IsAssignableFrom(t))
             {
-                if (e.ValueKind != JsonValueKind.String) throw Bad(ctx, where, "an object reference is \"@path\" or \"res:NAME\"");
                 string s = e.GetString();
-                if (s.StartsWith("@")) return ResolveRef(s.Substring(1), t, ctx, where);
-                if (s.StartsWith("res:"))
-                {
-                    Object o = Load(s.Substring(4), t);
-                    if (o == null) throw Bad(ctx, where, "Resources has no '" + s.Substring(4) + "' for " + t.Name);
-                    return o;
-                }
-                throw Bad(ctx, where, "an object reference is \"@path\" or \"res:NAME\", not '" + s + "'");
+                if (s.StartsWith("@")) return ResolveRef(s.Substring(1), t, root);
+                return Load(s.Substring(4), t);
             }
             if (t.IsArray)
             {
-                if (e.ValueKind != JsonValueKind.Array) throw Bad(ctx, where, "expected an array");
                 Type et = t.GetElementType();
                 Array a = Array.CreateInstance(et, e.GetArrayLength());
                 int i = 0;
-                foreach (JsonElement x in e.EnumerateArray()) a.SetValue(Convert(x, et, ctx, where + "[" + i + "]"), i++);
+                foreach (JsonElement x in e.EnumerateArray()) a.SetValue(Convert(x, et, root), i++);
                 return a;
             }
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
-                if (e.ValueKind != JsonValueKind.Array) throw Bad(ctx, where, "expected an array");
                 Type et = t.GetGenericArguments()[0];
                 IList l = (IList)Activator.CreateInstance(t);
-                int i = 0;
-                foreach (JsonElement x in e.EnumerateArray()) l.Add(Convert(x, et, ctx, where + "[" + i++ + "]"));
+                foreach (JsonElement x in e.EnumerateArray()) l.Add(Convert(x, et, root));
                 return l;
             }
-            if (e.ValueKind == JsonValueKind.Object && Serial.IsSerializableType(t) && !t.IsAbstract)
-            {
-                object inst = Serial.New(t);
-                ApplyObject(inst, t, e, ctx, where);
-                return inst;
-            }
-            throw Bad(ctx, where, "cannot make a " + t.Name + " from " + e.GetRawText());
+            object inst = Serial.New(t);
+            ApplyObject(inst, t, e, root);
+            return inst;
         }
 
-        private static Object ResolveRef(string path, Type t, Ctx ctx, string where)
+        private static Object ResolveRef(string path, Type t, GameObject root)
         {
             path = path.Trim('/');
-            Transform tr = path.Length == 0 ? ctx.root.transform : ctx.root.transform.Find(path);
-            if (tr == null) throw Bad(ctx, where, "no object at '@" + path + "'");
+            Transform tr = path.Length == 0 ? root.transform : root.transform.Find(path);
             GameObject go = tr.gameObject;
             if (t == typeof(GameObject) || t == typeof(Object)) return go;
-            Component c = go.GetComponent(t);
-            if (c == null) throw Bad(ctx, where, "'@" + path + "' has no " + t.Name);
-            return c;
+            return go.GetComponent(t);
         }
     }
 }

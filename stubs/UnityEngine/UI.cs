@@ -217,18 +217,6 @@ namespace UnityEngine.UI
             // members are the toggles of the same hierarchy (live or prefab) whose group is this one
             foreach (Toggle t in transform.root.GetComponentsInChildren<Toggle>(true))
                 if (t.group == this) yield return t;
-            if (gameObject.m_Live)
-            {
-                foreach (GameObject go in Host.LiveObjects())
-                {
-                    if (go.transform.root == transform.root) continue;
-                    foreach (Component c in go.m_Components)
-                    {
-                        Toggle t = c as Toggle;
-                        if (t != null && !t.m_Destroyed && t.group == this) yield return t;
-                    }
-                }
-            }
         }
 
         internal void TurnOthersOff(Toggle on)
