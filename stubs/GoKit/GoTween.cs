@@ -7,7 +7,6 @@ using UnityEngine;
 public enum GoLookAtType
 {
     None,
-    NextPathNode,
     TargetTransform
 }
 
