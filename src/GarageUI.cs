@@ -58,6 +58,11 @@ public class GarageUI : MonoBehaviour
         {
             getDlg<LoginRewardDlg>().show();
         }
+        // The first naming, while the driver still has the default name.
+        if (LocalDB.getDriverName() == "NoneYsk")
+        {
+            getDlg<ChangeNameDlg>().show();
+        }
     }
 
     public void commonClick(GameObject btn)
@@ -101,13 +106,12 @@ public class GarageUI : MonoBehaviour
             case "Btn-DriverInfo":
                 getDlg<DriverInfo>().show();
                 break;
-            case "Btn-Rename":
-                getDlg<ChangeNameDlg>().show();
-                break;
             case "Btn-CDKey":
                 getDlg<CDKeyDlg>().show();
                 break;
             case "Btn-CarSale":
+                // The sale of the big level's car opens only while the player does not own it.
+                if (!LocalDB.isCarUnlocked(XGameConfigs.instance.matchLevels[XGlobal.curBigLv].saleCarIdx))
                 {
                     CarSaleDlg dlg = getDlg<CarSaleDlg>();
                     dlg.updateContent(CarSaleDlg.CarSaleFrom.SelectMatch);
@@ -194,6 +198,7 @@ public class GarageUI : MonoBehaviour
                 dlg.hide();
             }
         }
+        onUpdateNums(null, null);
     }
 
     void onUpdateNums(object param1, object param2)

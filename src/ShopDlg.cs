@@ -343,10 +343,12 @@ public class ShopDlg : BasePopupUI
 
 	private void updateFreeCoinState(bool state)
 	{
+		diamondContent.Find("WatchGold").GetComponent<Button>().interactable = state;
 	}
 
 	private void updateFreeDiamondState(bool state)
 	{
+		diamondContent.Find("WatchDia").GetComponent<Button>().interactable = state;
 	}
 
 	public void getFreeMoneySuccess()

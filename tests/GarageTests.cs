@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -31,6 +32,38 @@ public class GarageTests
         }
 
         public void Dispose() { Application.logMessageReceived -= OnLog; }
+    }
+
+    [Fact] // LocalDB store: a new start reads back the saved gold, diamonds, current car, unlocked car, star and best time; the garage shows them.
+    public void SavedDataReadBackByANewStart()
+    {
+        TestGame.NewPlayer();
+        TestGame.Garage();
+        LocalDB.updateGold(1234);
+        LocalDB.updateDiamond(56);
+        LocalDB.updateCarUnlocked(5, true);
+        LocalDB.updateCurCarIdx(5);
+        LocalDB.updateSubLevelStar(0, 1, 2);
+        LocalDB.updateLevelBestTime(0, 1, 42.5f);
+        LocalDB.save();
+
+        // A new start: no objects, no store in memory, LocalDB's statics as at launch; only the file is left.
+        Host.Reset();
+        typeof(PlayerPrefs).GetField("s_Values", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        typeof(LocalDB).GetField("hasInit", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        LocalDB.gold = LocalDB.diamond = LocalDB.SALT;
+        LocalDB.curCarIdx = LocalDB.totalStar = 0;
+        GarageUI garage = TestGame.Garage();
+
+        Assert.Equal("1234", garage.goldTxt.text);
+        Assert.Equal("56", garage.diamondTxt.text);
+        Assert.Equal(5, LocalDB.curCarIdx);
+        Assert.Equal(XGameConfigs.instance.cars[5].color, garage.car.bodyRenderer.material.color);
+        Assert.True(LocalDB.isCarUnlocked(5));
+        Assert.Equal(2, LocalDB.getSubLevelStar(0, 1));
+        Assert.Equal(2, LocalDB.totalStar);
+        Assert.Equal(42.5f, LocalDB.getLevelBestTime(0, 1));
+        Assert.Empty(Host.Errors);
     }
 
     [Fact] // Login reward: shown at start, claimed once, the day moves on, no second claim.
@@ -160,7 +193,7 @@ public class GarageTests
         Assert.Empty(Host.Errors);
     }
 
-    [Fact] // Shop videos pay the same rewards and start the cooldowns FreeCoinDlg shows.
+    [Fact] // Shop videos pay the same rewards, are refused during their wait and start the cooldowns FreeCoinDlg shows.
     public void Shop_VideosStartTheCooldowns()
     {
         TestGame.NewPlayer();
@@ -168,6 +201,7 @@ public class GarageTests
         Assert.True(TestGame.Click("Btn-Shop"));
         ShopDlg shop = Object.FindObjectOfType<ShopDlg>();
         Assert.True(Tap(shop, "DiamondContent/WatchGold"));
+        Assert.False(Tap(shop, "DiamondContent/WatchGold"));
         Assert.True(Tap(shop, "DiamondContent/WatchDia"));
         Assert.Equal(500, TestGame.Gold());
         Assert.Equal(5, TestGame.Diamonds());
@@ -179,11 +213,11 @@ public class GarageTests
         Assert.Empty(Host.Errors);
     }
 
-    [Fact] // Car sale (OnlyCar): the level's sale car at its price; buying unlocks it; short gold opens the shop.
+    [Fact] // Car sale (OnlyCar): the level's sale car at its price; buying unlocks it and updates the labels; short gold opens the shop; an owned car has no sale.
     public void CarSale_OnlyCarBuysTheSaleCar()
     {
         TestGame.NewPlayer();
-        TestGame.Garage();
+        GarageUI garage = TestGame.Garage();
         LocalDB.updateGold(10000);
         using (Tips tips = new Tips())
         {
@@ -204,8 +238,11 @@ public class GarageTests
             Assert.True(Tap(dlg, "OnlyCar/OnlyCar"));
             Assert.True(LocalDB.isCarUnlocked(3));
             Assert.Equal(2000, TestGame.Gold());
+            Assert.Equal("2000", garage.goldTxt.text);
             Assert.False(dlg.isShow);
             Assert.Contains("Get Hornet", tips.All);
+            Assert.True(TestGame.Click("Btn-CarSale"));
+            Assert.False(dlg.isShow);
         }
         Assert.Empty(Host.Errors);
     }
@@ -231,7 +268,7 @@ public class GarageTests
         Assert.Empty(Host.Errors);
     }
 
-    [Fact] // Car sale (LevelCar): bills the level's car product 0.2 s later; unpaid grants nothing.
+    [Fact] // Car sale (LevelCar, on the OnlyCar panel): bills the level's car product 0.2 s later; unpaid grants nothing.
     public void CarSale_LevelCarBills()
     {
         TestGame.NewPlayer();
@@ -243,7 +280,7 @@ public class GarageTests
                 RiseSdk.Instance.PayForTest(paid);
                 Assert.True(TestGame.Click("Btn-CarSale"));
                 CarSaleDlg dlg = Object.FindObjectOfType<CarSaleDlg>();
-                dlg.commonClick(dlg.levelCarPanel.Find("LevelCar").gameObject);
+                Assert.True(Tap(dlg, "OnlyCar/LevelCar"));
                 Assert.False(dlg.isShow);
                 Assert.False(LocalDB.isCarUnlocked(3));
                 Host.Run(0.3f);
@@ -386,13 +423,13 @@ public class GarageTests
         Assert.Empty(Host.Errors);
     }
 
-    [Fact] // ChangeNameDlg: a blank name keeps the dialog open; a name is trimmed and saved.
+    [Fact] // ChangeNameDlg: shown at start while the name is the default; a blank name keeps it open; a name is trimmed and saved.
     public void ChangeName_SavesNonBlankName()
     {
         TestGame.NewPlayer();
         TestGame.Garage();
-        Assert.True(TestGame.Click("Btn-Rename"));
         ChangeNameDlg dlg = Object.FindObjectOfType<ChangeNameDlg>();
+        Assert.True(dlg.isShow);
         dlg.inputTxt.text = "   ";
         Assert.True(Tap(dlg, "Submit"));
         Assert.True(dlg.isShow);
@@ -403,6 +440,8 @@ public class GarageTests
         Assert.False(dlg.isShow);
         Assert.Equal("Ace", LocalDB.getDriverName());
         Assert.Equal(string.Empty, dlg.inputTxt.text);
+        TestGame.Garage();
+        Assert.True(Object.FindObjectOfType<ChangeNameDlg>() == null);
         Assert.Empty(Host.Errors);
     }
 

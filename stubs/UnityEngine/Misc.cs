@@ -68,6 +68,9 @@ namespace UnityEngine
         private const string FileName = "PlayerPrefs.txt";
         private static Dictionary<string, object> s_Values;
 
+        // Unity also saves on quit.
+        static PlayerPrefs() { AppDomain.CurrentDomain.ProcessExit += (sender, e) => Save(); }
+
         private static Dictionary<string, object> Values
         {
             get
