@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 
 /// <summary>
 /// Static store over PlayerPrefs for settings, currency, car, level, mission and timer data.
@@ -157,9 +158,10 @@ public class LocalDB
         }
         else
         {
-            // Parses the string written by DateTime.Today.ToString() in updateLoginReward. The
-            // parse follows the current culture, so a stored date in another format throws here.
-            DateTime lastLogin = DateTime.Parse(lastLoginDate);
+            // Parses the invariant-culture string written in updateLoginReward, so a change of the
+            // device locale does not break it. A date that cannot be read counts as long ago.
+            DateTime lastLogin;
+            DateTime.TryParse(lastLoginDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out lastLogin);
             if (today.Year > lastLogin.Year)
             {
                 hasLoginReward = true;
@@ -783,7 +785,7 @@ public class LocalDB
         {
             loginDay++;
             PlayerPrefs.SetInt(LOGIN_DAY, loginDay);
-            PlayerPrefs.SetString(LOGIN_DATE, DateTime.Today.ToString());
+            PlayerPrefs.SetString(LOGIN_DATE, DateTime.Today.ToString(CultureInfo.InvariantCulture));
         }
     }
 

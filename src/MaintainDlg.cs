@@ -165,7 +165,7 @@ public class MaintainDlg : BasePopupUI
 
     /// <summary>
     /// carIdx defaults to the current car; UI resets and mission credit happen only while the
-    /// dialog is shown.
+    /// dialog is shown, and the credit only when the car needed repair.
     /// </summary>
     public void repairComplete(int carIdx = -1)
     {
@@ -183,8 +183,12 @@ public class MaintainDlg : BasePopupUI
             maintainProgress.transform.Find("light").gameObject.SetActive(false);
 
             freeRepairBtn.gameObject.SetActive(false);
-            XGlobal.instance.updateTask(XGameConfigs.MissionType.MaintenanceCar, 1);
-            XGlobal.instance.updateAchieve(XGameConfigs.MissionType.MaintenanceCar, 1);
+            // Only a car that still needed repair earns the credit, not an opening on a sound car.
+            if (LocalDB.getCarReducedMaintainNum(carIdx < 0 ? LocalDB.curCarIdx : carIdx) > 0)
+            {
+                XGlobal.instance.updateTask(XGameConfigs.MissionType.MaintenanceCar, 1);
+                XGlobal.instance.updateAchieve(XGameConfigs.MissionType.MaintenanceCar, 1);
+            }
         }
 
         int curCarIdx = carIdx;

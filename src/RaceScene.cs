@@ -105,6 +105,8 @@ public class RaceScene : MonoBehaviour
         {
             rankedCars[i + 1] = aiCtrlList[i];
         }
+        // Racers left without a start point stay null and are not ranked.
+        rankedCars = System.Array.FindAll(rankedCars, c => c != null);
 
         // Each start-camera spline is cached from its node Transforms once, so showStartCam can
         // build a GoSpline without reading the Transforms again.
@@ -646,13 +648,13 @@ public class RaceScene : MonoBehaviour
         }
     }
     /// <summary>
-    /// Counts the player plus all AI slots. In elimination matches, cars already knocked out are
-    /// subtracted.
+    /// Counts the player plus the placed AI racers. In elimination matches, cars already knocked
+    /// out are subtracted.
     /// </summary>
     public int getRacerCount()
     {
         //myself = 1
-        int len = aiCarList.Length + 1;
+        int len = rankedCars.Length;
         if (XGlobal.instance.curCfgMatch.type == XGameConfigs.MatchType.Elimination)
         {
             len -= eliminatedCars.Count;

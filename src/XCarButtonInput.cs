@@ -80,9 +80,9 @@ public class XCarButtonInput : XCarInput, IPointerDownHandler, IPointerUpHandler
     {
         if (mainInput.pressed)
         {
-            // Values ramp by deltaPerSecond per second; the default of 2 reaches a max of 1 in
-            // half a second. The ramp adds a positive amount even when maxValue is negative.
-            mainInput.inputValue += deltaPerSecond * Time.deltaTime;
+            // Values ramp by deltaPerSecond per second toward maxValue, whatever its sign; the
+            // default of 2 reaches a max of 1 in half a second.
+            mainInput.inputValue += Mathf.Sign(mainInput.maxValue) * deltaPerSecond * Time.deltaTime;
 
             //clamp input value
             if ((mainInput.maxValue > 0 && mainInput.inputValue > mainInput.maxValue) ||
@@ -91,7 +91,7 @@ public class XCarButtonInput : XCarInput, IPointerDownHandler, IPointerUpHandler
         }
         else
         {
-            mainInput.inputValue -= deltaPerSecond * Time.deltaTime;
+            mainInput.inputValue -= Mathf.Sign(mainInput.maxValue) * deltaPerSecond * Time.deltaTime;
 
             //clamp input value
             if ((mainInput.maxValue > 0 && mainInput.inputValue < 0) ||

@@ -128,4 +128,20 @@ public class GameClassTests
         Assert.Equal(0, q.Count);
         Assert.Null(q.TailValue);
     }
+
+    [Fact] // XCarButtonInput: held, the value ramps to a negative maxValue and stops there; released, back to 0.
+    public void ButtonInput_RampsTowardANegativeMax()
+    {
+        TestGame.NewPlayer();
+        XCarButtonInput button = new GameObject("Steer").AddComponent<XCarButtonInput>();
+        button.maxValue = -1f;
+        Host.Frame();
+        Host.PointerDown(button.gameObject);
+        Host.Run(1f);
+        Assert.Equal(-1f, button.inputValue);
+        Host.PointerUp(button.gameObject);
+        Host.Run(1f);
+        Assert.Equal(0f, button.inputValue);
+        Assert.Empty(Host.Errors);
+    }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -124,6 +125,31 @@ public class GarageTests
         Assert.True(Shown(dlg, "Btn-Continue"));
         Assert.False(Shown(dlg, "Day/Day 1/Get"));
         Assert.False(Shown(dlg, "Day/Day 7/Get"));
+    }
+
+    [Fact] // The claimed login date is read back by a start under another locale (Thai: another calendar).
+    public void LoginDate_ReadAfterALocaleChange()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            TestGame.NewPlayer();
+            TestGame.Garage();
+            Assert.True(Tap(Object.FindObjectOfType<LoginRewardDlg>(), "Btn-Reward"));
+
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            Host.Reset();
+            typeof(LocalDB).GetField("hasInit", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            TestGame.Garage();
+            Assert.Empty(Host.Errors);
+            Assert.False(LocalDB.hasLoginReward);
+            Assert.Equal(2, LocalDB.loginDay);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact] // VIP tab: arrows page through Vip1..Vip5; VipBuy with too few diamonds switches to the diamond tab.
@@ -335,6 +361,9 @@ public class GarageTests
             Assert.Equal(1f, dlg.maintainProgress.fill.fillAmount);
             Assert.Equal(new[] { "Comet Maintenance Complete!" }, tips.All);
         }
+        // Opening the dialog again on the repaired car credits no second repair.
+        Assert.True(Tap(Object.FindObjectOfType<MaintainDlg>(), "Btn-Next"));
+        Assert.True(TestGame.Click("Btn-Maintain"));
         Assert.Equal(1, LocalDB.getMissionProgress(XGameConfigs.MissionType.MaintenanceCar, MissionDlg.ContentType.Task, 1));
         Assert.Empty(Host.Errors);
     }

@@ -106,6 +106,29 @@ public class RaceTests
         car.curTargetIdx = target;
     }
 
+    [Fact] // Racers configured beyond the free start points are not placed, so they are neither ranked nor counted.
+    public void RacersBeyondTheStartPointsAreLeftOut()
+    {
+        TestGame.NewPlayer();
+        TestGame.Garage();
+        XGameConfigs.Match match = XGameConfigs.instance.matchLevels[0].matches[0];
+        XGameConfigs.Racer[] racers = match.racers;
+        try
+        {
+            match.racers = racers.Concat(racers).ToArray();
+            RaceScene race = TestGame.Race(0, 0);
+            Host.Run(1f);
+            Assert.Equal(6, race.getAllRankedRacers().Length);
+            Assert.Equal(6, race.getRacerCount());
+            Assert.EndsWith("/6", GameUI.instance.rankTxt.text);
+            Assert.Empty(Host.Errors);
+        }
+        finally
+        {
+            match.racers = racers;
+        }
+    }
+
     // Job: a normal race ends after its laps (through the lap trigger) with stars by rank and the best time saved.
     [Fact]
     public void NormalRaceEndsAfterItsLapsAndSavesStarsAndBestTime()

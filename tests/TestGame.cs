@@ -23,6 +23,7 @@ public static class TestGame
         RiseSdk.Instance.PayForTest(false);
         XGlobal.curBigLv = 0;
         XGlobal.curSubLv = 0;
+        GuideItem.forceGuiding = false;
         Host.RegisterScene("Garage", () => Object.Instantiate(Resources.Load<GameObject>("Garage")));
         Host.RegisterScene("Race", RaceTrack.Build);
     }
