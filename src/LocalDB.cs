@@ -239,12 +239,14 @@ public class LocalDB
     }
 
     /// <summary>
-    /// Deletes every PlayerPrefs key, including ones not owned by this class. The static fields
-    /// keep their values until init runs again, and hasInit blocks that within the same process.
+    /// Deletes every PlayerPrefs key, including ones not owned by this class, then runs init again
+    /// so the static fields take the fresh-install values instead of writing the old ones back.
     /// </summary>
     public static void clear()
     {
         PlayerPrefs.DeleteAll();
+        hasInit = false;
+        init();
     }
 
     public static void signInIvyCloud()

@@ -70,6 +70,7 @@ public class XAICar : MonoBehaviour
 
         originPos = trans.position;       
         sqrPathNodeDetectDis = pathNodeDetectDistance * pathNodeDetectDistance;
+        sqrActiveDis = activeDis * activeDis;
         resetPos();
     }
 
@@ -161,13 +162,15 @@ public class XAICar : MonoBehaviour
         float angle = Vector3.Angle(trans.forward, nextPathNode.position - trans.position);      
 
         // Past 130 degrees the car faces away from its target; after more than WAIT_TIME seconds
-        // in that state in total, the car is reset.
+        // in that state without a break, the car is reset.
+        if (angle <= 130f)
+        {
+            reverseTime = 0;
+        }
         if (angle > 130f)
         {
             // backward off-road navigation
             reverseTime += Time.deltaTime;
-            // reverseTime is only cleared by a reset, so time spent facing backwards adds up
-            // across separate episodes.
             if (reverseTime > WAIT_TIME)
             {                 
                 reverseTime = 0;
@@ -354,8 +357,7 @@ public class XAICar : MonoBehaviour
         if (show)
         {
             trans.position = originPos;
-            // The squared radius is set only here, so until the first reset the default of 10000
-            // is used, which is 100 squared.
+            // Start sets the squared radius first; a reset picks up a changed activeDis.
             sqrActiveDis = activeDis * activeDis;
 
             carCtrl.resetProperty(topSpeedKPH, maxAcc, maxSteerAngle);

@@ -1139,7 +1139,9 @@ public class XCarController : MonoBehaviour {
 			float vol = volPercent * LocalDB.soundVolume;
 			skidSound.volume = vol;
 		}
-		GameUI.instance.resetTip (GameUI.TipType.DriftDis);
+		if (!isAI) {
+			GameUI.instance.resetTip (GameUI.TipType.DriftDis);
+		}
         // Re-entering Drift from DriftOver keeps the accumulated drift distance, so a chained
         // drift counts as one.
         if (lastSt != CarState.DriftOver)
@@ -1158,8 +1160,8 @@ public class XCarController : MonoBehaviour {
 			}
 		} else if (state == CarState.Drift) {
             updateDriftDis ();
-            GameUI.instance.updateDriftDis (curDriftDis);
 			if (!isAI) {
+				GameUI.instance.updateDriftDis (curDriftDis);
 				GameUI.instance.updateNitroBar (totalNitro);
 			}
             if (totalNitro > 100f)
@@ -1248,7 +1250,9 @@ public class XCarController : MonoBehaviour {
     private void updateDriftDis ()
     {
         var curDis = Vector3.Distance(lastDriftPos, trans.position);
-        GameUI.instance.totalDriftDis += curDis;
+        if (!isAI) {
+            GameUI.instance.totalDriftDis += curDis;
+        }
         curDriftDis += curDis;
         // Drift distance becomes nitro at driftDistanceToNitro per metre. At 0.1, a 50 m drift
         // gives 5 units out of 100. CheckDrift clamps the total at 100.
@@ -1364,7 +1368,9 @@ public class XCarController : MonoBehaviour {
 				if (skidSound != null) {
 					skidSound.Stop ();
 				}
-				GameUI.instance.resetTip (GameUI.TipType.DriftDis, false);
+				if (!isAI) {
+					GameUI.instance.resetTip (GameUI.TipType.DriftDis, false);
+				}
 				drawRunFire (true);
 				break;
 			case CarState.Reverse:
@@ -1484,7 +1490,9 @@ public class XCarController : MonoBehaviour {
 				}
 				floating = false;
 				SetState (CarState.Run);
-                GameUI.instance.totalFlyTime += curFlyTime;
+				if (!isAI) {
+					GameUI.instance.totalFlyTime += curFlyTime;
+				}
                 curFlyTime = 0f;
 				if (!isAI) {
 					GameUI.instance.resetTip (GameUI.TipType.FlyTime, false);
