@@ -169,6 +169,9 @@ public class MaintainDlg : BasePopupUI
     /// </summary>
     public void repairComplete(int carIdx = -1)
     {
+        int curCarIdx = carIdx;
+        if (curCarIdx < 0)
+            curCarIdx = LocalDB.curCarIdx;
         if (isShow)
         {
             repairing = false;
@@ -184,16 +187,13 @@ public class MaintainDlg : BasePopupUI
 
             freeRepairBtn.gameObject.SetActive(false);
             // Only a car that still needed repair earns the credit, not an opening on a sound car.
-            if (LocalDB.getCarReducedMaintainNum(carIdx < 0 ? LocalDB.curCarIdx : carIdx) > 0)
+            if (LocalDB.getCarReducedMaintainNum(curCarIdx) > 0)
             {
                 XGlobal.instance.updateTask(XGameConfigs.MissionType.MaintenanceCar, 1);
                 XGlobal.instance.updateAchieve(XGameConfigs.MissionType.MaintenanceCar, 1);
             }
         }
 
-        int curCarIdx = carIdx;
-        if (curCarIdx < 0)
-            curCarIdx = LocalDB.curCarIdx;
         // The tip shows only while the car still needs repair, so repeated calls stay silent.
         if (LocalDB.getCarReducedMaintainNum(curCarIdx) > 0)
         {

@@ -653,7 +653,6 @@ public class RaceScene : MonoBehaviour
     /// </summary>
     public int getRacerCount()
     {
-        //myself = 1
         int len = rankedCars.Length;
         if (XGlobal.instance.curCfgMatch.type == XGameConfigs.MatchType.Elimination)
         {

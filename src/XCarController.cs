@@ -1492,11 +1492,9 @@ public class XCarController : MonoBehaviour {
 				SetState (CarState.Run);
 				if (!isAI) {
 					GameUI.instance.totalFlyTime += curFlyTime;
-				}
-                curFlyTime = 0f;
-				if (!isAI) {
 					GameUI.instance.resetTip (GameUI.TipType.FlyTime, false);
 				}
+                curFlyTime = 0f;
 				// On landing, pitch is limited to -2° and roll is cleared so the car does not flip
 				// on touchdown.
 				Vector3 angle = trans.eulerAngles;
