@@ -309,12 +309,12 @@ public class RaceScene : MonoBehaviour
     {
         Transform point = null;
         XGameConfigs.Racer[] racers = XGlobal.instance.curCfgMatch.racers;
-        List<int> islist = new List<int>();
+        List<int> freeStartIdxList = new List<int>();
 
         int length = roadSystem.startingPoints.Length;
         for (int i = 0; i < length; i++)
         {
-            islist.Add(i);
+            freeStartIdxList.Add(i);
         }
 
         length = XGlobal.instance.carColors.Length;
@@ -325,24 +325,24 @@ public class RaceScene : MonoBehaviour
         }
 
         // The player's point is removed first so no AI car spawns on top of it.
-        islist.Remove(XGlobal.instance.curCfgMatch.playerStartIdx);
+        freeStartIdxList.Remove(XGlobal.instance.curCfgMatch.playerStartIdx);
         XCarController ctrl = null;
         length = racers.Length;
         XAICar aiCar = null;
         int j = 0;
         for (int i = 0; i < length; i++)
         {
-            if (islist.Count < 1)
+            if (freeStartIdxList.Count < 1)
             {
                 Debug.LogError("AI数量多于开始点的个数");
                 break;
             }
-            j = Random.Range(0, islist.Count);
+            j = Random.Range(0, freeStartIdxList.Count);
             // With a single AI racer, the choice is fixed to the last remaining start point
             // instead of a random one.
-            if (length == 1) j = islist.Count - 1;
-            point = roadSystem.startingPoints[islist[j]];
-            islist.RemoveAt(j);
+            if (length == 1) j = freeStartIdxList.Count - 1;
+            point = roadSystem.startingPoints[freeStartIdxList[j]];
+            freeStartIdxList.RemoveAt(j);
 
             GameObject obj = Tools.Instantiate(XGameConfigs.instance.cars[racers[i].carIndex].lowpoly, null, point.position);
             XUser.CarData data = new XUser.CarData(racers[i]);
@@ -560,16 +560,16 @@ public class RaceScene : MonoBehaviour
 
         int j = 0;
         int temp = 0;
-        XCarController tempCtrl = null;
+        XCarController otherCtrl = null;
         bool needSwap = false;
 
-        int clsCount = 0;
-        int listCount = 0;
-        int e_clsCount = 0;
-        int e_listCount = 0;
+        int ctrlTotalNodeCount = 0;
+        int otherTotalNodeCount = 0;
+        int ctrlLapNodeCount = 0;
+        int otherLapNodeCount = 0;
 
-        int clsLap = 0;
-        int listLap = 0;
+        int ctrlLap = 0;
+        int otherLap = 0;
         for (int i = 0; i < length; i++)
         {
             j = i + 1;
@@ -577,43 +577,43 @@ public class RaceScene : MonoBehaviour
             {
                 needSwap = false;
                 ctrl = carList[i];
-                tempCtrl = carList[j];
+                otherCtrl = carList[j];
                 // Cars still racing always rank above eliminated ones. Between two eliminated
                 // cars, the normal criteria still apply.
-                if (ctrl.eliminated && !tempCtrl.eliminated)
+                if (ctrl.eliminated && !otherCtrl.eliminated)
                 {
                     needSwap = true;
                 }
-                else if (!tempCtrl.eliminated || (tempCtrl.eliminated && ctrl.eliminated))
+                else if (!otherCtrl.eliminated || (otherCtrl.eliminated && ctrl.eliminated))
                 {
                     // Tie-break order: current lap, then nodes passed in total, then nodes passed
                     // this lap, then the target node index, and finally the distance to that
                     // target.
-                    clsLap = ctrl.getCurLap();
-                    listLap = tempCtrl.getCurLap();
-                    if (clsLap < listLap)
+                    ctrlLap = ctrl.getCurLap();
+                    otherLap = otherCtrl.getCurLap();
+                    if (ctrlLap < otherLap)
                     {
                         needSwap = true;
                     }
-                    else if (clsLap == listLap)
+                    else if (ctrlLap == otherLap)
                     {
-                        clsCount = ctrl.totalLapDetectList.Count;
-                        listCount = tempCtrl.totalLapDetectList.Count;
-                        if (clsCount < listCount)
+                        ctrlTotalNodeCount = ctrl.totalLapDetectList.Count;
+                        otherTotalNodeCount = otherCtrl.totalLapDetectList.Count;
+                        if (ctrlTotalNodeCount < otherTotalNodeCount)
                         {
                             needSwap = true;
                         }
-                        else if (clsCount == listCount)
+                        else if (ctrlTotalNodeCount == otherTotalNodeCount)
                         {
-                            e_clsCount = ctrl.curLapDetectList.Count;
-                            e_listCount = tempCtrl.curLapDetectList.Count;
-                            if (e_clsCount < e_listCount)
+                            ctrlLapNodeCount = ctrl.curLapDetectList.Count;
+                            otherLapNodeCount = otherCtrl.curLapDetectList.Count;
+                            if (ctrlLapNodeCount < otherLapNodeCount)
                             {
                                 needSwap = true;
                             }
-                            else if (e_clsCount == e_listCount)//如果前面的条件都一样，还要判断靠近下一个路点的距离
+                            else if (ctrlLapNodeCount == otherLapNodeCount)//如果前面的条件都一样，还要判断靠近下一个路点的距离
                             {
-                                if (ctrl.curTargetIdx == tempCtrl.curTargetIdx)
+                                if (ctrl.curTargetIdx == otherCtrl.curTargetIdx)
                                 {
                                     if (rankedCarsTargetDis[i] > rankedCarsTargetDis[j])
                                     {
@@ -622,12 +622,12 @@ public class RaceScene : MonoBehaviour
                                 }
                                 else if (roadSystem.antiClockwise)
                                 {
-                                    if (ctrl.curTargetIdx > tempCtrl.curTargetIdx)
+                                    if (ctrl.curTargetIdx > otherCtrl.curTargetIdx)
                                     {
                                         needSwap = true;
                                     }
                                 }
-                                else if (ctrl.curTargetIdx < tempCtrl.curTargetIdx)
+                                else if (ctrl.curTargetIdx < otherCtrl.curTargetIdx)
                                 {
                                     needSwap = true;
                                 }
@@ -638,7 +638,7 @@ public class RaceScene : MonoBehaviour
 
                 if (needSwap)
                 {
-                    carList[i] = tempCtrl;
+                    carList[i] = otherCtrl;
                     carList[j] = ctrl;
                     temp = rankedCarsTargetDis[i];
                     rankedCarsTargetDis[i] = rankedCarsTargetDis[j];
