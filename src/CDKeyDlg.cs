@@ -28,16 +28,15 @@ public class CDKeyDlg : BasePopupUI
                     return;
                 }
 
-                var cfmBtn = btn;
                 // The button is disabled for one second to stop repeated submits. The callback
                 // checks for null because the button may be destroyed before it fires.
-                cfmBtn.GetComponent<Button>().interactable = false;
+                btn.GetComponent<Button>().interactable = false;
 
                 DelayInvoke.delayDo(() =>
                 {
-                    if (cfmBtn != null)
+                    if (btn != null)
                     {
-                        cfmBtn.GetComponent<Button>().interactable = true;
+                        btn.GetComponent<Button>().interactable = true;
                     }
                 }, 1f);
 

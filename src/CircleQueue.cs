@@ -84,7 +84,7 @@ public class CircleQueue<T>
     }
     private int PrevIndex(int idx)
     {
-        return idx == 0 ? data.Length - 1 : idx = idx - 1;
+        return idx == 0 ? data.Length - 1 : idx - 1;
     }
 
 

@@ -462,7 +462,7 @@ public class XCarController : MonoBehaviour {
         }
         if (hit) {
             rigid.angularVelocity *= 0.1f;
-            GameObject f = Instantiate (XGamePrefabs.instance.fxImpact) as GameObject;
+            GameObject f = Instantiate (XGamePrefabs.instance.fxImpact);
             f.transform.position = colInfo.contacts [0].point;
 			f.transform.forward = colInfo.relativeVelocity.normalized;
             // Crash voice lines are rate-limited to one every 5 s.
@@ -629,7 +629,7 @@ public class XCarController : MonoBehaviour {
             glassRenderer.material.SetTexture ("_Cube", RaceScene.instance.cubemaps [0]);
         }
 
-        GameObject bottomProjector = Instantiate (XGamePrefabs.instance.projector) as GameObject;
+        GameObject bottomProjector = Instantiate (XGamePrefabs.instance.projector);
 		bottomProjector.transform.parent = trans;
         bottomProjector.transform.localPosition = COM.localPosition + new Vector3 (0, 3.5f, -0.2f);
         bottomProjector.transform.localRotation = Quaternion.Euler (90, 0, 0);
@@ -1108,12 +1108,12 @@ public class XCarController : MonoBehaviour {
 	private void SetCarAngular (float angular) {
         // This is the rotation still needed to reach the target angle. It is skipped if it would
         // turn against the drift direction, so a drift never unwinds through this call.
-        float de = angular - carAngle;
-        if ((driftDirection == SteerDirection.Left && de > 0) || (driftDirection == SteerDirection.Right && de < 0)) {
+        float deltaAngle = angular - carAngle;
+        if ((driftDirection == SteerDirection.Left && deltaAngle > 0) || (driftDirection == SteerDirection.Right && deltaAngle < 0)) {
             return;
         }
         
-        trans.RotateAround(steerRotCenter, trans.up, de);
+        trans.RotateAround(steerRotCenter, trans.up, deltaAngle);
     }
 
     private void OffsetCarAngular (float deltaAngle) {
