@@ -129,7 +129,7 @@ public class RaceTests
         }
     }
 
-    // Job: a normal race ends after its laps (through the lap trigger) with stars by rank and the best time saved.
+    // A normal race ends after its laps (through the lap trigger) with stars by rank and the best time saved.
     [Fact]
     public void NormalRaceEndsAfterItsLapsAndSavesStarsAndBestTime()
     {
@@ -210,7 +210,7 @@ public class RaceTests
         Assert.Empty(Host.Errors);
     }
 
-    // Job: AI racers drive along the path nodes, recording each node they pass in order.
+    // AI racers drive along the path nodes, recording each node they pass in order.
     [Fact]
     public void AiRacersAdvanceAlongTheNodes()
     {
@@ -231,7 +231,7 @@ public class RaceTests
         Assert.Empty(Host.Errors);
     }
 
-    // Job: ranking by lap, then nodes passed, then distance to the target node; the car ahead is shown.
+    // Ranking by lap, then nodes passed, then distance to the target node; the car ahead is shown.
     [Fact]
     public void RankingGoesByLapThenNodesThenDistance()
     {
@@ -302,7 +302,7 @@ public class RaceTests
         Assert.Empty(Host.Errors);
     }
 
-    // Job: the wrong-way warning comes on when the player turns around and goes off when it turns back.
+    // The wrong-way warning comes on when the player turns around and goes off when it turns back.
     [Fact]
     public void WrongWayWarningOnAndOff()
     {
@@ -326,7 +326,7 @@ public class RaceTests
         Assert.Empty(Host.Errors);
     }
 
-    // Job: an elimination match knocks out the last-ranked car every interval and ends when one is left.
+    // An elimination match knocks out the last-ranked car every interval and ends when one is left.
     [Fact]
     public void EliminationRemovesTheLastCarUntilOneIsLeft()
     {
@@ -380,7 +380,7 @@ public class RaceTests
         Assert.Empty(Host.Errors);
     }
 
-    // Job: forced guiding locks the buttons; each hint shows once and unlocks what it teaches; GuideEnd ends and saves it.
+    // Forced guiding locks the buttons; each hint shows once and unlocks what it teaches; GuideEnd ends and saves it.
     [Fact]
     public void GuideTriggersShowHintsOnceAndGuideEndSavesIt()
     {
@@ -427,7 +427,7 @@ public class RaceTests
         Assert.Empty(Host.Errors);
     }
 
-    // Job: Nitro steps None → Step1 → Step2 on presses and back to None when the tank runs dry; brake cancels it.
+    // Nitro steps None → Step1 → Step2 on presses and back to None when the tank runs dry; brake cancels it.
     [Fact]
     public void NitroStepsAndRunsDry()
     {
@@ -469,7 +469,7 @@ public class RaceTests
         Assert.Empty(Host.Errors);
     }
 
-    // Job: steer + brake at speed starts a drift that fills the tank; release ends it (DriftOver, Run); nitro cancels one.
+    // Steer + brake at speed starts a drift that fills the tank; release ends it (DriftOver, Run); nitro cancels one.
     [Fact]
     public void DriftStartsWithSteerAndBrakeAndEndsOnRelease()
     {
@@ -513,7 +513,7 @@ public class RaceTests
         Assert.Empty(Host.Errors);
     }
 
-    // Job: the HUD's camera button cycles Mode1 → Mode2 → Mode3 → Mode1, each applied to the view and saved in LocalDB.camMode.
+    // The HUD's camera button cycles Mode1 → Mode2 → Mode3 → Mode1, each applied to the view and saved in LocalDB.camMode.
     [Fact]
     public void CameraModeCyclesAndIsSaved()
     {
@@ -549,7 +549,7 @@ public class RaceTests
         Assert.Empty(Host.Errors);
     }
 
-    // Job: the light beam is seen from the chase camera; its alpha is its curve at (angle between its up and the camera's forward) / maxAngle.
+    // The light beam is seen from the chase camera; its alpha is its curve at (angle between its up and the camera's forward) / maxAngle.
     [Fact]
     public void LightRayAlphaFollowsTheViewAngle()
     {
