@@ -105,9 +105,6 @@ public class LocalDB
     private static string freeDiamondStartTime = "0";
     private static bool hasInit = false;
 
-    private static System.Action ee;
-    private static System.Action ef;
-
     /// <summary>
     /// Runs its body only once per process; every later call returns at once. It must run before
     /// the static fields are read, or they keep their field initialisers.
